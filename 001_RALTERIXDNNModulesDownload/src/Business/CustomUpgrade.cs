@@ -12,7 +12,6 @@ using DotNetNuke.Entities.Portals;
 using DotNetNuke.Entities;
 using DotNetNuke.Services;
 using DotNetNuke.Services.Localization;
-using DotNetNuke.Services.Search;
 using System.Net.Mail;
 using DotNetNuke.Entities.Users;
 using DotNetNuke.Entities.Tabs;

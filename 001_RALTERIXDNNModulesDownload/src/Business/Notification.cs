@@ -56,7 +56,7 @@ namespace RALTERIX.DNN.Modules.Download.Business
         /// Always returns three strings; a template that cannot be read stays empty and the error
         /// is reported on the module.
         /// </summary>
-        public static string[] getLocalizedMail(DownloadModuleBase sender, RALTERIX.DNN.Modules.Download.Business.DownloadModuleBase.NotificationEmail notificationEmail)
+        public static string[] getLocalizedMail(DownloadModuleBase sender, RALTERIX.DNN.Modules.Download.DownloadModuleBase.NotificationEmail notificationEmail)
         {
             string[] strRetVal = new[] { "", "", "" };
             string[] strTemplate = getLocalizedMailTemplate(sender, notificationEmail);
@@ -86,7 +86,7 @@ namespace RALTERIX.DNN.Modules.Download.Business
             return strRetVal;
         }
 
-        private static string[] getLocalizedMailTemplate(DownloadModuleBase sender, RALTERIX.DNN.Modules.Download.Business.DownloadModuleBase.NotificationEmail notificationEmail)
+        private static string[] getLocalizedMailTemplate(DownloadModuleBase sender, RALTERIX.DNN.Modules.Download.DownloadModuleBase.NotificationEmail notificationEmail)
         {
             string[] strRetVal = new[] { "", "", "" };
             // Culture name as a subfolder. Example: "de-DE" gives

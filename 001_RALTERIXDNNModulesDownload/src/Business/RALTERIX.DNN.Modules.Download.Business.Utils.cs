@@ -208,13 +208,13 @@ namespace RALTERIX.DNN.Modules.Download.Business
             long needSpace = 0;
             PortalController objPortal = new PortalController();
 
-            if (inputFiles.FileUploadMode != InputFile.FileUploadModes.URL)
+            if (inputFiles.FileUploadMode != InputFile.FileUploadModes.None)
                 if (inputFiles.FileUploadMode == InputFile.FileUploadModes.External)
                     needSpace = needSpace + inputFiles.PostedFile.ContentLength;
                 else
                     needSpace = needSpace + inputFiles.LocalFile.Length;
 
-            if (inputFiles.ImageUploadMode == InputFile.FileUploadModes.URL)
+            if (inputFiles.ImageUploadMode == InputFile.FileUploadModes.None)
                 if (inputFiles.ImageUploadMode != InputFile.FileUploadModes.External)
                     needSpace = needSpace + inputFiles.PostedImage.ContentLength;
                 else
@@ -236,13 +236,13 @@ namespace RALTERIX.DNN.Modules.Download.Business
 
                 long uploadFileSize = 0;
 
-                if (inputFiles.FileUploadMode != InputFile.FileUploadModes.URL)
+                if (inputFiles.FileUploadMode != InputFile.FileUploadModes.None)
                     if (inputFiles.FileUploadMode == InputFile.FileUploadModes.External)
                         uploadFileSize = uploadFileSize + inputFiles.PostedFile.ContentLength;
                     else
                         uploadFileSize = uploadFileSize + inputFiles.LocalFile.Length;
 
-                if (inputFiles.ImageUploadMode == InputFile.FileUploadModes.URL)
+                if (inputFiles.ImageUploadMode == InputFile.FileUploadModes.None)
                     if (inputFiles.ImageUploadMode != InputFile.FileUploadModes.External)
                         uploadFileSize = uploadFileSize + inputFiles.PostedImage.ContentLength;
                     else
