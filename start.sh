@@ -37,7 +37,7 @@ su postgres -c "psql -tAc \"SELECT 1 FROM pg_roles WHERE rolname = '$DB_USER'\""
   su postgres -c "psql -qc \"CREATE ROLE $DB_USER LOGIN PASSWORD '$DB_PASSWORD'\""
 su postgres -c "psql -tAc \"SELECT 1 FROM pg_database WHERE datname = '$DB_NAME'\"" | grep -q 1 ||
   su postgres -c "psql -qc \"CREATE DATABASE $DB_NAME OWNER $DB_USER\""
-PGPASSWORD=$DB_PASSWORD psql -h 127.0.0.1 -U "$DB_USER" -d "$DB_NAME" -qX -v ON_ERROR_STOP=1 -f "$ROOT/stubs/DotNetNuke/Host.sql" >/dev/null
+PGOPTIONS="-c client_min_messages=warning" PGPASSWORD=$DB_PASSWORD psql -h 127.0.0.1 -U "$DB_USER" -d "$DB_NAME" -qX -v ON_ERROR_STOP=1 -f "$ROOT/stubs/DotNetNuke/Host.sql" >/dev/null
 
 cat > "$RUN/nginx.conf" <<NGINX
 pid $RUN/nginx.pid;

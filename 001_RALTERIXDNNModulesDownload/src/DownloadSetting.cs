@@ -14,7 +14,7 @@ namespace RALTERIX.DNN.Modules.Download
 		/// This is appended to the portal's HomeDirectory to form the default download folder, so
 		/// it ends with a slash.
 		/// </summary>
-		public const string DOWNLOAD_FOLDER = "FenraNex-Download/";
+		public const string DOWNLOAD_FOLDER = "DNNPortal-Download/";
 
 
 		/// <summary>

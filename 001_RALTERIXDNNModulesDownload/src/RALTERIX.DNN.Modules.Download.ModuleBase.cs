@@ -24,12 +24,6 @@ namespace RALTERIX.DNN.Modules.Download
             base.OnInit(e);
         }
 
-        public DownloadModuleBase()
-        {
-            string[] modulePath = ModulePath.Split('/');
-            modulePathName = modulePath[modulePath.Length - 2] + "/";
-        }
-
 
         private void IncrementDownloads(int ItemID)
         {
@@ -50,6 +44,8 @@ namespace RALTERIX.DNN.Modules.Download
         internal void initSettings()
         {
             //Initialize variables here...
+            string[] modulePath = ModulePath.Split('/');
+            modulePathName = modulePath[modulePath.Length - 2] + "/";
             moduleSettings = new DownloadSetting(ModuleId, Settings, LocalResourceFile, PortalSettings);
             baseTitle = BasePage.Title;
         }
