@@ -29,6 +29,7 @@ namespace DotNetNuke.Entities.Portals
     public class PortalInfo
     {
         public int PortalID { get; set; }
+        public string HomeDirectory { get; set; }
         /// <summary>Megabytes; 0 is no limit.</summary>
         public int HostSpace { get; set; }
     }
@@ -101,8 +102,8 @@ namespace DotNetNuke.Entities.Portals
 
         public PortalInfo GetPortal(int PortalId)
         {
-            DataRow portal = Single("SELECT hostspace FROM portals WHERE portalid = @p0", PortalId);
-            return portal == null ? null : new PortalInfo { PortalID = PortalId, HostSpace = (int)portal["hostspace"] };
+            DataRow portal = Single("SELECT hostspace, homedirectory FROM portals WHERE portalid = @p0", PortalId);
+            return portal == null ? null : new PortalInfo { PortalID = PortalId, HostSpace = (int)portal["hostspace"], HomeDirectory = (string)portal["homedirectory"] };
         }
 
         /// <summary>Bytes taken by the files under the portal's home directory.</summary>

@@ -15,6 +15,7 @@ public class Browser
     public string Html = "";
     public string Url = "";
     public HttpResponseMessage Response;
+    public byte[] Body;
 
     public Browser(string user = null)
     {
@@ -27,7 +28,8 @@ public class Browser
     {
         Response = response;
         Url = response.RequestMessage.RequestUri.PathAndQuery;
-        Html = response.Content.ReadAsStringAsync().Result;
+        Body = response.Content.ReadAsByteArrayAsync().Result;
+        Html = System.Text.Encoding.UTF8.GetString(Body);
         Assert.True(response.IsSuccessStatusCode, Url + " answered " + response.StatusCode + ": " + Html);
         return Html;
     }

@@ -1,0 +1,1 @@
+<%@ Page Language="C#" Inherits="RALTERIX.DNN.Modules.Download.ViewImage" AutoEventWireup="false" %>
