@@ -136,13 +136,13 @@ public static class Db
 
     public static int ModuleId => (int)Scalar("SELECT min(m.moduleid) FROM modules m JOIN moduledefinitions d ON d.moduledefid = m.moduledefid WHERE d.friendlyname = 'DNNPortal-Download'");
 
-    /// <summary>Empties the module's items, settings and the site's mail folder.</summary>
+    /// <summary>Empties the module's items, settings and download folder, and the site's mail folder.</summary>
     public static void Reset()
     {
         Scalar("DELETE FROM ralterix_dnnportal_downloads; DELETE FROM modulesettings WHERE moduleid = @p0", ModuleId);
-        string mail = Path.Combine(SiteDir, "App_Data", "Mail");
-        if (Directory.Exists(mail))
-            Directory.Delete(mail, true);
+        foreach (string folder in new[] { Path.Combine(SiteDir, "App_Data", "Mail"), Path.Combine(SiteDir, "Portals", "0", "DNNPortal-Download") })
+            if (Directory.Exists(folder))
+                Directory.Delete(folder, true);
     }
 
     public static void Setting(string name, string value) =>

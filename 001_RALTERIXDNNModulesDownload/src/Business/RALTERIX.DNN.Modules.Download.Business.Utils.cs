@@ -214,8 +214,8 @@ namespace RALTERIX.DNN.Modules.Download.Business
                 else
                     needSpace = needSpace + inputFiles.LocalFile.Length;
 
-            if (inputFiles.ImageUploadMode == InputFile.FileUploadModes.None)
-                if (inputFiles.ImageUploadMode != InputFile.FileUploadModes.External)
+            if (inputFiles.ImageUploadMode != InputFile.FileUploadModes.None)
+                if (inputFiles.ImageUploadMode == InputFile.FileUploadModes.External)
                     needSpace = needSpace + inputFiles.PostedImage.ContentLength;
                 else
                     needSpace = needSpace + inputFiles.LocalImage.Length;
@@ -242,8 +242,8 @@ namespace RALTERIX.DNN.Modules.Download.Business
                     else
                         uploadFileSize = uploadFileSize + inputFiles.LocalFile.Length;
 
-                if (inputFiles.ImageUploadMode == InputFile.FileUploadModes.None)
-                    if (inputFiles.ImageUploadMode != InputFile.FileUploadModes.External)
+                if (inputFiles.ImageUploadMode != InputFile.FileUploadModes.None)
+                    if (inputFiles.ImageUploadMode == InputFile.FileUploadModes.External)
                         uploadFileSize = uploadFileSize + inputFiles.PostedImage.ContentLength;
                     else
                         uploadFileSize = uploadFileSize + inputFiles.LocalImage.Length;
