@@ -28,10 +28,10 @@ namespace DotNetNuke.Common
             return NavigateURL(TabID, "");
         }
 
-        /// <summary>~/Default.aspx?tabid=T[&amp;ctl=KEY][&amp;PARAMETER...]</summary>
+        /// <summary>http://HOST/Default.aspx?tabid=T[&amp;ctl=KEY][&amp;PARAMETER...]</summary>
         public static string NavigateURL(int TabID, string ControlKey, params string[] AdditionalParameters)
         {
-            string url = VirtualPathUtility.ToAbsolute("~/Default.aspx") + "?tabid=" + TabID;
+            string url = HttpContext.Current.Request.Url.GetLeftPart(UriPartial.Authority) + VirtualPathUtility.ToAbsolute("~/Default.aspx") + "?tabid=" + TabID;
             if (!string.IsNullOrEmpty(ControlKey))
                 url += "&ctl=" + ControlKey;
             foreach (string parameter in AdditionalParameters)

@@ -1,0 +1,1 @@
+<%@ Control Language="C#" Inherits="RALTERIX.DNN.Modules.Download.DownloadRssFeed" AutoEventWireup="false" %>
