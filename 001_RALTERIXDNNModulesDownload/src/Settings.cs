@@ -98,10 +98,9 @@ namespace RALTERIX.DNN.Modules.Download
 				string[] arr = Directory.GetDirectories(imagePath);
 				foreach (string fp in arr)
 				{
-					// The text after the last backslash is the folder's own name. For example,
-					// "...\images\ratings\stars" gives "stars". This relies on the Windows path
-					// separator returned by Directory.GetDirectories.
-					string dirName = fp.Substring(fp.LastIndexOf("\\")+1);
+					// The text after the last path separator is the folder's own name. For example,
+					// ".../images/ratings/stars" gives "stars".
+					string dirName = fp.Substring(fp.LastIndexOf(Path.DirectorySeparatorChar)+1);
 					li = new ListItem();
 					li.Text = dirName;
 					li.Value = dirName;
@@ -124,7 +123,7 @@ namespace RALTERIX.DNN.Modules.Download
 				string[] arr = Directory.GetDirectories(imagePath);
 				foreach (string fp in arr)
 				{
-					string dirName = fp.Substring(fp.LastIndexOf("\\")+1);
+					string dirName = fp.Substring(fp.LastIndexOf(Path.DirectorySeparatorChar)+1);
 					li = new ListItem();
 					li.Text = dirName;
 					li.Value = dirName;

@@ -82,7 +82,8 @@ public class Browser
         fields.RemoveAll(f => f.Key == "__EVENTTARGET" || values.Any(v => v.Name == f.Key));
         fields.Add(new("__EVENTTARGET", eventTarget ?? ""));
         var content = new MultipartFormDataContent();
-        foreach (var field in fields.Concat(values.Select(v => new KeyValuePair<string, string>(v.Name, v.Value))))
+        // a null value leaves the field out, as an unticked box
+        foreach (var field in fields.Concat(values.Where(v => v.Value != null).Select(v => new KeyValuePair<string, string>(v.Name, v.Value))))
             content.Add(new StringContent(field.Value), field.Key);
         foreach (var file in files)
             content.Add(new ByteArrayContent(file.Bytes), file.Name, file.FileName);
