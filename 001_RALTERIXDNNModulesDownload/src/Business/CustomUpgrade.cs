@@ -83,11 +83,14 @@ namespace RALTERIX.DNN.Modules.Download.Business
                                     // failed move leaves the old item in place for a later run.
                                     if (uc.MoveFile(UpInfo.FileName.ToString(), UpInfo.Image.ToString(), fromDnnDownload, destFolder, UpInfo.CreatedByUser.ToString(), oldModuleFolder))
                                     {
-                                        Downloadtlc.Add(UpInfo.ToDownloadInfo());
+                                        int newItemId = Downloadtlc.Add(UpInfo.ToDownloadInfo());
                                         ArrayList arrComments = uc.UpgradeGetCommentsByItem(UpInfo.ItemId);
                                         foreach (UpgradeCommentInfo c in arrComments)
                                         {
-                                            Commenttlc.Add(c.ToCommentInfo());
+                                            // The comment moves onto the item just added, which has a new id.
+                                            CommentInfo newComment = c.ToCommentInfo();
+                                            newComment.ItemID = newItemId;
+                                            Commenttlc.Add(newComment);
                                             // Each comment is deleted from the old table right
                                             // after it is added, so a rerun does not copy it
                                             // twice.

@@ -98,6 +98,8 @@ namespace RALTERIX.DNN.Modules.Download.Business
             for (; recentDotPosition > 0 & nextDotFoundInd == 0; recentDotPosition--)
                 if (longFileName.Substring(recentDotPosition, 1) == ".")
                     nextDotFoundInd = recentDotPosition;
+            if (nextDotFoundInd == 0)                                      // no unique part: the name is the original
+                nextDotFoundInd = extensionDotIndex;
 
             string originFileShortName = longFileName.Substring(0, nextDotFoundInd) + longFileName.Substring(extensionDotIndex);
             return originFileShortName;
