@@ -4,14 +4,6 @@ namespace Download.Tests;
 
 public class DownloadTests
 {
-    private static string Store(string createdBy, string fileName, byte[] content)
-    {
-        string folder = Path.Combine(Db.SiteDir, "Portals", "0", "DNNPortal-Download", createdBy);
-        Directory.CreateDirectory(folder);
-        File.WriteAllBytes(Path.Combine(folder, fileName), content);
-        return fileName;
-    }
-
     private static byte[] ClickDownload(Browser browser, string title)
     {
         browser.Get("/Default.aspx");
@@ -23,8 +15,8 @@ public class DownloadTests
     public void TheListsDownloadLinkSendsTheFileCountsItAndLogsItWhenAsked()
     {
         Db.Reset();
-        int logged = Db.AddItem("Logged report", fileName: Store("admin", "report.1a2b.pdf.resources", "%PDF report"u8.ToArray()), log: 1);
-        int plain = Db.AddItem("Plain data", fileName: Store("admin", "data.3c4d.dat.resources", [1, 2, 3]), log: 0);
+        int logged = Db.AddItem("Logged report", fileName: Db.Store("admin", "report.1a2b.pdf.resources", "%PDF report"u8.ToArray()), log: 1);
+        int plain = Db.AddItem("Plain data", fileName: Db.Store("admin", "data.3c4d.dat.resources", [1, 2, 3]), log: 0);
 
         var anonymous = new Browser();
         Assert.Equal("%PDF report"u8.ToArray(), ClickDownload(anonymous, "Logged report"));
@@ -47,7 +39,7 @@ public class DownloadTests
     public void UsersOutsideTheDownloadRolesGetADisabledLink()
     {
         Db.Reset();
-        Db.AddItem("Admins only", fileName: Store("admin", "secret.1.txt.resources", [1]), roles: "1;");
+        Db.AddItem("Admins only", fileName: Db.Store("admin", "secret.1.txt.resources", [1]), roles: "1;");
         var anonymous = new Browser();
         anonymous.Get("/Default.aspx");
         Assert.Contains("aspNetDisabled SubHead\">Download (not allowed)", anonymous.Html);
@@ -75,7 +67,7 @@ public class DownloadTests
     {
         Db.Reset();
         byte[] png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAQAAAACCAYAAAB/qH1jAAAABGdBTUEAALGPC/xhBQAAAAFzUkdCAK7OHOkAAAAgY0hSTQAAeiYAAICEAAD6AAAAgOgAAHUwAADqYAAAOpgAABdwnLpRPAAAABNJREFUCJlj/M/A8J8BCTAxoAEAPycCAnao/GAAAAAASUVORK5CYII=");
-        Db.AddItem("Pictured", image: Store("admin", "pic.1.png.resources", png));
+        Db.AddItem("Pictured", image: Db.Store("admin", "pic.1.png.resources", png));
         Db.AddItem("Plain");
         var browser = new Browser();
         browser.Get("/Default.aspx");

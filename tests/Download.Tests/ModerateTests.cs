@@ -4,13 +4,7 @@ namespace Download.Tests;
 
 public class ModerateTests
 {
-    private static string Store(string fileName, string content)
-    {
-        string folder = Path.Combine(Db.SiteDir, "Portals", "0", "DNNPortal-Download", "user");
-        Directory.CreateDirectory(folder);
-        File.WriteAllText(Path.Combine(folder, fileName), content);
-        return fileName;
-    }
+    private static string Store(string fileName, string content) => Db.Store("user", fileName, System.Text.Encoding.UTF8.GetBytes(content));
 
     private static void Open(Browser admin)
     {

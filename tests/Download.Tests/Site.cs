@@ -160,6 +160,15 @@ public static class Db
         return id;
     }
 
+    /// <summary>Puts a stored file into the user's folder of the download folder; returns its name.</summary>
+    public static string Store(string user, string fileName, byte[] content)
+    {
+        string folder = Path.Combine(SiteDir, "Portals", "0", "DNNPortal-Download", user);
+        Directory.CreateDirectory(folder);
+        File.WriteAllBytes(Path.Combine(folder, fileName), content);
+        return fileName;
+    }
+
     public static string[] Mails() => Directory.Exists(Path.Combine(SiteDir, "App_Data", "Mail"))
         ? Directory.GetFiles(Path.Combine(SiteDir, "App_Data", "Mail"), "*.eml").Select(File.ReadAllText).ToArray() : [];
 }
