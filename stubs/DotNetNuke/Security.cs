@@ -20,14 +20,16 @@ namespace DotNetNuke.Entities.Users
 
     public class UserController
     {
-        /// <summary>The signed-in user's id, or -1 when signed out.</summary>
+        /// <summary>The signed-in user's id, or -1 when signed out; read once a request.</summary>
         public static int GetCurrentUserId()
         {
             HttpContext context = HttpContext.Current;
             if (context.User == null || !context.User.Identity.IsAuthenticated)
                 return -1;
-            object id = HostData.Scalar("SELECT userid FROM users WHERE username = @p0", context.User.Identity.Name);
-            return id == null ? -1 : (int)id;
+            object id = context.Items["UserId"];
+            if (id == null)
+                context.Items["UserId"] = id = HostData.Scalar("SELECT userid FROM users WHERE username = @p0", context.User.Identity.Name) ?? -1;
+            return (int)id;
         }
 
         public UserInfo GetUser(int PortalId, int UserId)
