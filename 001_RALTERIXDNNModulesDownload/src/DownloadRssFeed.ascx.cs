@@ -17,6 +17,12 @@ namespace RALTERIX.DNN.Modules.Download
 	public class DownloadRssFeed : DownloadModuleBase{
 		private void Page_Load(object sender, EventArgs e) {      
 			int moduleId = Convert.ToInt32(Request.QueryString["moduleID"]);
+			// The portal checked the visitor's view rights for this control's own module only.
+			if (moduleId != ModuleId)
+			{
+				Response.StatusCode = 403;
+				Response.End();
+			}
 			RssFeed rss = new RssFeed();
 			
 			try 	
@@ -90,6 +96,7 @@ namespace RALTERIX.DNN.Modules.Download
 			catch (Exception exc) 
 			{
 				Exceptions.ProcessModuleLoadException(this, exc);
+				return;
 			}
 			
 			Response.Clear();

@@ -33,4 +33,23 @@ public class RssTests
         Assert.Equal("true", items["Discussed"].Element("guid").Attribute("isPermaLink").Value);
         Assert.Equal(items["Discussed"].Element("link").Value, items["Discussed"].Element("guid").Value);
     }
+
+    [Fact]
+    public void TheFeedServesOnlyTheModuleThePortalOpenedItFor()
+    {
+        Db.Reset();
+        int other = (int)Db.Scalar("INSERT INTO modules (moduledefid, portalid, tabid, moduletitle) SELECT moduledefid, portalid, tabid, 'Staff files' FROM modules WHERE moduleid = @p0 RETURNING moduleid", Db.ModuleId);
+        try
+        {
+            Db.Scalar("UPDATE ralterix_dnnportal_downloads SET moduleid = @p0 WHERE itemid = @p1", other, Db.AddItem("Staff only"));
+            var browser = new Browser();
+            string feed = System.Text.Encoding.UTF8.GetString(browser.Bytes("/Default.aspx?tabid=1&ctl=RssFeed&mid=" + Db.ModuleId + "&moduleID=" + other));
+            Assert.Equal(System.Net.HttpStatusCode.Forbidden, browser.Response.StatusCode);
+            Assert.DoesNotContain("Staff only", feed);
+        }
+        finally
+        {
+            Db.Scalar("DELETE FROM modules WHERE moduleid = @p0", other);
+        }
+    }
 }
