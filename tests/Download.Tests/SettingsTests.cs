@@ -8,6 +8,8 @@ public class SettingsTests
     public void SettingsSavedThroughThePageAreStoredShownAgainAndFollowedByTheList()
     {
         Db.Reset();
+        Db.Scalar("INSERT INTO roles VALUES (12, 0, 'Editors') ON CONFLICT DO NOTHING");
+        Db.Setting("downloadroles", "12;");
         foreach (string name in new[] { "Zulu", "Alpha", "Mike" })
             Db.AddItem(name);
         var admin = new Browser("admin");
@@ -16,6 +18,8 @@ public class SettingsTests
         admin.Get(System.Net.WebUtility.HtmlDecode(Regex.Match(admin.Html, "href=\"([^\"]*ctl=Module[^\"]*)\"").Groups[1].Value));
         string m = admin.Module;
         Assert.Contains("value=\"5\"", admin.Html);
+        Assert.Matches(Box(m, "chkDownloadRoles", 3, true), admin.Html);
+        Assert.Matches(Box(m, "chkDownloadRoles", 2, false), admin.Html);
         Assert.Contains("<option value=\"default\">default</option>", admin.Html.Replace(" selected=\"selected\"", ""));
         admin.PostBack("cmdUpdate", (m + "$txtPageSize", "2"), (m + "$cboDefaultSortOrder", "Title"),
             (m + "$ftbDesktopText$txtDesktopHTML", "<b>Our files</b>"), (m + "$chkRSS", "on"),
@@ -34,6 +38,11 @@ public class SettingsTests
         Assert.Contains("value=\"2\"", admin.Html);
         Assert.Contains("<option selected=\"selected\" value=\"Title\">", admin.Html);
         Assert.Contains("&lt;b&gt;Our files&lt;/b&gt;</textarea>", admin.Html);
-        Assert.Matches("<input id=\"" + m + "_chkCommentRoles_2\" type=\"checkbox\" name=\"" + Regex.Escape(m + "$chkCommentRoles$2") + "\" checked=\"checked\"", admin.Html);
+        Assert.Matches(Box(m, "chkCommentRoles", 2, true), admin.Html);
+        Db.Scalar("DELETE FROM roles WHERE roleid = 12");
     }
+
+    /// <summary>The role list's box at index, checked or not.</summary>
+    private static string Box(string module, string list, int index, bool isChecked) =>
+        "<input id=\"" + module + "_" + list + "_" + index + "\" type=\"checkbox\" name=\"" + Regex.Escape(module + "$" + list + "$" + index) + "\"" + (isChecked ? " checked=\"checked\"" : " value=");
 }

@@ -40,8 +40,9 @@ public class UploadTests
         Db.Setting("uploadroles", "2;");
         Db.Setting("unmoderateduploadroles", "2;");
         var user = new Browser("user");
-        Upload(user, "Pictured", ("ctlFile", "guide.pdf", "%PDF guide"u8.ToArray()), ("ctlImage", "cover.png", Convert.FromBase64String(Png)));
+        Upload(user, "Pictured", ("ctlFile", "pdf-guide.pdf", "%PDF guide"u8.ToArray()), ("ctlImage", "cover.png", Convert.FromBase64String(Png)));
         Assert.Equal(["Pictured"], user.Titles());
+        Assert.Matches("^pdf-guide\\..+\\.pdf\\.resources$", (string)Db.Scalar("SELECT filename FROM ralterix_dnnportal_downloads"));
         string image = (string)Db.Scalar("SELECT image FROM ralterix_dnnportal_downloads");
         Assert.Matches("^cover\\..+\\.png\\.resources$", image);
         Assert.True(File.Exists(Path.Combine(ItemFolder("user"), image)));
@@ -68,7 +69,19 @@ public class UploadTests
         Db.Setting("uploadroles", "1;");
         var admin = new Browser("admin");
         Assert.Contains("is of a type that may not be uploaded", Upload(admin, "Program", ("ctlFile", "tool.exe", [1, 2, 3])));
+        Assert.Contains("is of a type that may not be uploaded", Upload(admin, "Page", ("ctlFile", "page.htm", "<p>hi</p>"u8.ToArray())));
         Assert.Contains("larger than this module allows", Upload(admin, "Big", ("ctlFile", "big.txt", new byte[2000])));
+        Assert.Contains("larger than this module allows", Upload(admin, "Big picture", ("ctlFile", "small.txt", [1]), ("ctlImage", "big.png", new byte[2000])));
+        Db.Setting("maxuploadsize", "4096");
+        Db.Scalar("UPDATE portals SET hostspace = 1 WHERE portalid = 0");
+        try
+        {
+            Assert.Contains("no space left", Upload(admin, "Huge picture", ("ctlFile", "small.txt", [1]), ("ctlImage", "huge.png", new byte[2500000])));
+        }
+        finally
+        {
+            Db.Scalar("UPDATE portals SET hostspace = 0 WHERE portalid = 0");
+        }
         Assert.Equal(0L, Db.Scalar("SELECT count(*) FROM ralterix_dnnportal_downloads"));
         Assert.Empty(Directory.GetFiles(ItemFolder("admin")));
     }
@@ -88,6 +101,11 @@ public class UploadTests
         user.PostBack(null, (user.TargetInItem("Mine", "hypEdit") + ".x", "1"), (user.TargetInItem("Mine", "hypEdit") + ".y", "1"));
         Assert.Contains("ctl=Edit", user.Url);
         Assert.Contains("value=\"Mine\"", user.Html);
+        // a new file with an image that may not be used: nothing changes, the old file stays
+        Assert.Contains("is of a type that may not be uploaded", user.PostBack(user.Module + "$cmdUpdate", [],
+            [(user.Module + "$ctlFile", "v1b.txt", "one b"u8.ToArray()), (user.Module + "$ctlImage", "notes.txt", "not an image"u8.ToArray())]));
+        Assert.Equal(first, Db.Scalar("SELECT filename FROM ralterix_dnnportal_downloads"));
+        Assert.Equal("one", File.ReadAllText(Path.Combine(ItemFolder("user"), first)));
         user.PostBack(user.Module + "$cmdUpdate", [(user.Module + "$txtName", "Mine, renamed")], [(user.Module + "$ctlFile", "v2.txt", "two"u8.ToArray())]);
         string second = (string)Db.Scalar("SELECT filename FROM ralterix_dnnportal_downloads");
         Assert.Equal("Mine, renamed|0", Db.Scalar("SELECT name || '|' || approved FROM ralterix_dnnportal_downloads"));

@@ -63,6 +63,9 @@ namespace RALTERIX.DNN.Modules.Download.Business
         private string fileNameExtension = "";
         // file name extension without .
         private string imageNameExtension = "";
+        // the item's previous file and image, replaced in this save
+        private string oldFileName = "";
+        private string oldImageName = "";
 
         /// <summary>
         /// External means a browser upload (HttpPostedFile); Internal means copying a file already
@@ -229,9 +232,18 @@ namespace RALTERIX.DNN.Modules.Download.Business
                     }
 
                     // A failed file or image step skips the record so the database never points at
-                    // a file that was not written.
+                    // a file that was not written. The replaced file and image are deleted only
+                    // once the record names the new ones, so a failed step keeps the item whole.
                     if (msg == "")
+                    {
                         AddFileRecord();
+                        foreach (string fileToDelete in new[] { oldFileName, oldImageName })
+                            if (File.Exists(fileToDelete))
+                            {
+                                File.SetAttributes(fileToDelete, FileAttributes.Normal);
+                                File.Delete(fileToDelete);
+                            }
+                    }
                 }
                 else
                     msg = string.Format(Localization.GetString("msgMaxUploadSizeError", LocalResourceFile));
@@ -246,12 +258,12 @@ namespace RALTERIX.DNN.Modules.Download.Business
         #region  "Private Methods"
 
         /// <summary>
-        /// Stores the posted file under a unique name and removes the item's previous file; an
-        /// empty client file name means nothing was chosen and nothing happens.
+        /// Stores the posted file under a unique name and marks the item's previous file for Save
+        /// to remove; an empty client file name means nothing was chosen and nothing happens.
         /// </summary>
         private string UploadFile()
         {
-            string msg = "", fileName, extension, secureFileName, fileToDelete;
+            string msg = "", fileName, extension, secureFileName;
 
             if (PostedFile.FileName != "")
             {
@@ -269,10 +281,10 @@ namespace RALTERIX.DNN.Modules.Download.Business
                     try
                     {
                         // The GUID and the secure suffix go in before the extension. Example:
-                        // "manual.pdf" with GUID g becomes "manualg.pdf" plus the suffix. IndexOf
-                        // finds the first occurrence, so a name whose stem contains the extension
-                        // text is cut earlier.
-                        secureFileName = fileName.Substring(0, fileName.IndexOf(extension)) + guidPart + "." + extension + Utils.getSecureFileExtention();
+                        // "manual.pdf" with GUID g becomes "manual.g.pdf" plus the suffix.
+                        // LastIndexOf finds the extension itself, not the same text earlier in the
+                        // folder or the name.
+                        secureFileName = fileName.Substring(0, fileName.LastIndexOf(extension)) + guidPart + "." + extension + Utils.getSecureFileExtention();
                         // Set before saving so the new name is known even though a later exception
                         // adds a message and stops the record.
                         FileName = secureFileName;
@@ -286,17 +298,9 @@ namespace RALTERIX.DNN.Modules.Download.Business
 
                         PostedFile.SaveAs(secureFileName);
 
-                        // delete old file
+                        // the old file is deleted by Save once the record names the new one
                         if (UploadInfo.FileName != "")
-                        {
-                            fileToDelete = UploadFolder + UploadInfo.FileName;
-
-                            if (File.Exists(fileToDelete))
-                            {
-                                File.SetAttributes(fileToDelete, FileAttributes.Normal);
-                                File.Delete(fileToDelete);
-                            }
-                        }
+                            oldFileName = UploadFolder + UploadInfo.FileName;
 
                         // Only file replacement bumps UpdatedDate; image replacement does not.
                         UploadInfo.UpdatedDate = DateTime.Now;
@@ -322,7 +326,7 @@ namespace RALTERIX.DNN.Modules.Download.Business
         /// </summary>
         private string UploadImage()
         {
-            string msg = "", fileName, extension, secureFileName, fileToDelete;
+            string msg = "", fileName, extension, secureFileName;
 
             if (PostedImage.FileName != "")
             {
@@ -335,7 +339,7 @@ namespace RALTERIX.DNN.Modules.Download.Business
                 {
                     try
                     {
-                        secureFileName = fileName.Substring(0, fileName.IndexOf(extension)) + guidPart + "." + extension + Utils.getSecureFileExtention();
+                        secureFileName = fileName.Substring(0, fileName.LastIndexOf(extension)) + guidPart + "." + extension + Utils.getSecureFileExtention();
 
                         ImageName = secureFileName;
 
@@ -348,17 +352,9 @@ namespace RALTERIX.DNN.Modules.Download.Business
 
                         PostedImage.SaveAs(secureFileName);
 
-                        // delete old file
+                        // the old file is deleted by Save once the record names the new one
                         if (UploadInfo.Image != "")
-                        {
-                            fileToDelete = UploadFolder + UploadInfo.Image;
-
-                            if (File.Exists(fileToDelete))
-                            {
-                                File.SetAttributes(fileToDelete, FileAttributes.Normal);
-                                File.Delete(fileToDelete);
-                            }
-                        }
+                            oldImageName = UploadFolder + UploadInfo.Image;
                     }
                     catch (Exception exc)
                     {
@@ -379,7 +375,7 @@ namespace RALTERIX.DNN.Modules.Download.Business
         /// </summary>
         private string CopyFile()
         {
-            string msg = "", fileName, extensions, secureFileName, fileToDelete;
+            string msg = "", fileName, extensions, secureFileName;
 
             if (LocalFile.FullName != "")
             {
@@ -394,7 +390,7 @@ namespace RALTERIX.DNN.Modules.Download.Business
                 {
                     try
                     {
-                        secureFileName = fileName.Substring(0, fileName.IndexOf(extensions)) + guidPart + "." + extensions + Utils.getSecureFileExtention();
+                        secureFileName = fileName.Substring(0, fileName.LastIndexOf(extensions)) + guidPart + "." + extensions + Utils.getSecureFileExtention();
                      
                         FileName = secureFileName;
 
@@ -409,17 +405,9 @@ namespace RALTERIX.DNN.Modules.Download.Business
                         // the target was deleted just above.
                         LocalFile.CopyTo(secureFileName);
 
-                        // delete old file
+                        // the old file is deleted by Save once the record names the new one
                         if (UploadInfo.FileName != "")
-                        {
-                            fileToDelete = UploadFolder + UploadInfo.FileName;
-
-                            if (File.Exists(fileToDelete))
-                            {
-                                File.SetAttributes(fileToDelete, FileAttributes.Normal);
-                                File.Delete(fileToDelete);
-                            }
-                        }
+                            oldFileName = UploadFolder + UploadInfo.FileName;
 
                         UploadInfo.UpdatedDate = DateTime.Now;
                     }
@@ -441,7 +429,7 @@ namespace RALTERIX.DNN.Modules.Download.Business
         /// </summary>
         private string CopyImage()
         {
-            string msg = "", fileName, extensions, secureFileName, fileToDelete;
+            string msg = "", fileName, extensions, secureFileName;
 
             if (LocalImage.FullName != "")
             {
@@ -454,7 +442,7 @@ namespace RALTERIX.DNN.Modules.Download.Business
                 {
                     try
                     {
-                        secureFileName = fileName.Substring(0, fileName.IndexOf(extensions)) + guidPart + "." + extensions + Utils.getSecureFileExtention();
+                        secureFileName = fileName.Substring(0, fileName.LastIndexOf(extensions)) + guidPart + "." + extensions + Utils.getSecureFileExtention();
 
                         ImageName = secureFileName;
 
@@ -467,17 +455,9 @@ namespace RALTERIX.DNN.Modules.Download.Business
 
                         LocalImage.CopyTo(secureFileName);
 
-                        // delete old file
+                        // the old file is deleted by Save once the record names the new one
                         if (UploadInfo.Image != "")
-                        {
-                            fileToDelete = UploadFolder + UploadInfo.Image;
-
-                            if (File.Exists(fileToDelete))
-                            {
-                                File.SetAttributes(fileToDelete, FileAttributes.Normal);
-                                File.Delete(fileToDelete);
-                            }
-                        }
+                            oldImageName = UploadFolder + UploadInfo.Image;
                     }
                     catch (Exception exc)
                     {

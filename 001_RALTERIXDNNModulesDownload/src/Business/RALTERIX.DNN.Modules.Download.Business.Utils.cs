@@ -146,7 +146,7 @@ namespace RALTERIX.DNN.Modules.Download.Business
                 item = new ListItem();
                 item.Text = _roledefination.RoleName;
                 item.Value = _roledefination.RoleID.ToString();
-                if (Convert.ToBoolean(roles.IndexOf(item.Value + ";") > -1) | (Convert.ToBoolean(item.Value == AdministratorRoleId.ToString())))
+                if (Convert.ToBoolean((";" + roles).IndexOf(";" + item.Value + ";") > -1) | (Convert.ToBoolean(item.Value == AdministratorRoleId.ToString())))
                     item.Selected = true;
                 else
                     item.Selected = false;
@@ -177,7 +177,7 @@ namespace RALTERIX.DNN.Modules.Download.Business
                 if (_item.Selected) checkedItems += _item.Value + ";";
             }
 
-            if (checkedItems != "" && checkedItems.IndexOf(AdministratorRoleId.ToString() + ";") > -1)
+            if (checkedItems != "" && (";" + checkedItems).IndexOf(";" + AdministratorRoleId.ToString() + ";") == -1)
                 checkedItems = checkedItems + AdministratorRoleId.ToString() + ";";
 
 
@@ -262,7 +262,7 @@ namespace RALTERIX.DNN.Modules.Download.Business
             bool fileValid = false;
 
             string hostSettingsFileExtensions = PortalSettings.GetHostSettings()["FileExtensions"].ToString().ToLower();
-            if (InStr(1, "," + hostSettingsFileExtensions, fileExtension.ToLower()) != 0 |
+            if (InStr(1, "," + hostSettingsFileExtensions + ",", "," + fileExtension.ToLower() + ",") != 0 |
                     PortalSettings.ActiveTab.ParentId == PortalSettings.SuperTabId)  //allows the host to upload any filetype
                 fileValid = true;
 
