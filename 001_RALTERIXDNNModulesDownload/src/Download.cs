@@ -68,17 +68,19 @@ namespace RALTERIX.DNN.Modules.Download
 		private PlaceHolder plhTemplate;
 		private Panel panRatings;
 		private Panel panComments;
-		private static bool isRatingsVisible;
-		private static bool isCommentsVisible;
-		private static bool isDownloadAllowed;
-		private static bool isRatingAllowed;
-		private static bool isCommentAllowed;
+		// One visitor's rights and view: set for each request, or kept in the page's view state
+		// across postbacks, never shared with other visitors.
+		private bool isRatingsVisible { get { return ViewState["isRatingsVisible"] as bool? ?? false; } set { ViewState["isRatingsVisible"] = value; } }
+		private bool isCommentsVisible { get { return ViewState["isCommentsVisible"] as bool? ?? false; } set { ViewState["isCommentsVisible"] = value; } }
+		private bool isDownloadAllowed;
+		private bool isRatingAllowed;
+		private bool isCommentAllowed;
 		private static bool isRatingNotificationEnabled;
 		private static bool isCommentNotificationEnabled;
 		private static bool isUploadNotificationEnabled;
-		private static bool isSingleView;
-		private static string sortOrder;
-		private static string searchFilterText;
+		private bool isSingleView;
+		private string sortOrder { get { return (string)ViewState["sortOrder"]; } set { ViewState["sortOrder"] = value; } }
+		private string searchFilterText { get { return (string)ViewState["searchFilterText"]; } set { ViewState["searchFilterText"] = value; } }
 		private static XmlDocument ratingXmlDocument;
 		private static XmlDocument commentXmlDocument;
 		private static XmlDocument mainXmlDocument;

@@ -54,6 +54,32 @@ public class ListViewTests
     }
 
     [Fact]
+    public void EachVisitorKeepsTheirOwnSearchPageAndOpenComments()
+    {
+        Db.Reset();
+        Db.Setting("pagesize", "2");
+        Db.Setting("commentroles", "-1;");
+        int alpha = Db.AddItem("Alpha");
+        int beta = Db.AddItem("Beta");
+        Db.AddItem("Gamma");
+        Db.Scalar("SELECT RALTERIX_DNNPortal_Downloads_AddComments(@p0, 'A', 'on alpha'); SELECT RALTERIX_DNNPortal_Downloads_AddComments(@p1, 'B', 'on beta')", alpha, beta);
+        var visitor = new Browser();
+        visitor.Get("/Default.aspx");
+        Assert.Equal(["Gamma", "Beta"], visitor.Titles());
+
+        var admin = new Browser("admin");
+        admin.Get("/Default.aspx");
+        admin.PostBack(null, (admin.Module + "$txtSearch", "beta"), (admin.Module + "$btnSearchButton", "Search"));
+        admin.PostBack(admin.TargetInItem("Beta", "hypComments"));
+        Assert.Contains("on beta", admin.Html);
+
+        visitor.PostBack(visitor.Module + "$lnkNext");
+        Assert.Equal(["Alpha"], visitor.Titles());
+        visitor.PostBack(visitor.TargetInItem("Alpha", "hypComments"));
+        Assert.Contains("on alpha", visitor.Html);
+    }
+
+    [Fact]
     public void OneItemAloneAndBackToAll()
     {
         Db.Reset();
