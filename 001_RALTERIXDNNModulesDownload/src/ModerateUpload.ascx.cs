@@ -80,7 +80,7 @@ namespace RALTERIX.DNN.Modules.Download
 					DownloadTheFile(Convert.ToInt32(e.CommandArgument));
 					break;
 				case MainGridCommands.Approve:
-					objGetDownload.ApproveDownload(objDownload.ItemId);
+					objGetDownload.ApproveDownload(Convert.ToInt32(e.CommandArgument));
 					
 					string mailMsg = "";
 					string mailSubject = "";					
@@ -135,7 +135,7 @@ namespace RALTERIX.DNN.Modules.Download
 					// Now delete the file from the filesystem first.					
 					try 
 					{						
-						if (objDownload.FileName!="") 
+						if (objDownload != null && objDownload.FileName!="") 
 						{     						
 							String destinationFile = Server.MapPath(moduleSettings.DownloadFolder + objDownload.CreatedByUser.ToString() + "//" + objDownload.FileName.ToString());					
 							if (File.Exists(destinationFile)) 
@@ -143,16 +143,16 @@ namespace RALTERIX.DNN.Modules.Download
 								File.SetAttributes(destinationFile, FileAttributes.Normal);
 								File.Delete(destinationFile);
 							}
+						}
 
-							if (objDownload.Image!="") 
+						if (objDownload != null && objDownload.Image!="") 
+						{
+							String destinationFile = Server.MapPath(moduleSettings.DownloadFolder + objDownload.CreatedByUser.ToString() + "//" + objDownload.Image.ToString());
+							if (File.Exists(destinationFile)) 
 							{
-								destinationFile = Server.MapPath(moduleSettings.DownloadFolder + objDownload.CreatedByUser.ToString() + "//" + objDownload.Image.ToString());
-								if (File.Exists(destinationFile)) 
-								{
-									File.SetAttributes(destinationFile, FileAttributes.Normal);
-									File.Delete(destinationFile);
-								}
-							}   
+								File.SetAttributes(destinationFile, FileAttributes.Normal);
+								File.Delete(destinationFile);
+							}
 						}
 					} 
 					catch (Exception exc) 
@@ -160,7 +160,7 @@ namespace RALTERIX.DNN.Modules.Download
 						Exceptions.ProcessModuleLoadException(this, exc);
 					}
 
-					objGetDownload.Delete(objDownload.ItemId);																			
+					objGetDownload.Delete(Convert.ToInt32(e.CommandArgument));																			
 					dataBinding();
 					break;
 			}
@@ -289,7 +289,10 @@ namespace RALTERIX.DNN.Modules.Download
 			
 			try 			
 			{
-				dgItem.DataSource = objGetDownload.GetByModules(ModuleId, "", sortOrder, 0, "",true);				
+				System.Collections.ArrayList items = objGetDownload.GetByModules(ModuleId, "", sortOrder, 0, "",true);
+				// An approval or rejection may have emptied the last page: the new last page shows.
+				dgItem.CurrentPageIndex = Math.Min(dgItem.CurrentPageIndex, Math.Max(0, items.Count - 1) / dgItem.PageSize);
+				dgItem.DataSource = items;
 				dgItem.DataBind();
 				
 				lblPageIndexText.Text = Localization.GetString("msgPage", LocalResourceFile) + "<b>" + (dgItem.CurrentPageIndex + 1) + "</b>" + Localization.GetString("msgOF", LocalResourceFile) + "<b>" + dgItem.PageCount + "</b>" ;				

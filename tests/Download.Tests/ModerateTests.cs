@@ -52,6 +52,32 @@ public class ModerateTests
     }
 
     [Fact]
+    public void TheListStaysUsableWhenItsLastPageEmptiesOrAnotherModeratorRemovedAnItem()
+    {
+        Db.Reset();
+        Db.Setting("pagesize", "2");
+        Db.AddItem("Oldest", approved: 0, createdBy: "user");
+        int middle = Db.AddItem("Middle", approved: 0, createdBy: "user");
+        int newest = Db.AddItem("Newest", approved: 0, createdBy: "user");
+        var admin = new Browser("admin");
+        Open(admin);
+        admin.PostBack(admin.Module + "$lnkbNext");
+        admin.PostBack(Command(admin, "Oldest", "btnApprove"));
+        Assert.Contains("Page <b>1</b> of <b>1</b>", admin.Html);
+        Assert.Contains("Newest", admin.Html);
+
+        Db.Scalar("DELETE FROM ralterix_dnnportal_downloads WHERE itemid = @p0", newest);
+        admin.PostBack(Command(admin, "Newest", "btnApprove"));
+        Assert.DoesNotContain("Newest", admin.Html);
+        admin.PostBack(Command(admin, "Middle", "btnReject"));
+        Db.Scalar("DELETE FROM ralterix_dnnportal_downloads WHERE itemid = @p0", middle);
+        string send = Command(admin, "Middle", "btnSendRejection");
+        admin.PostBack(send, (send.Replace("btnSendRejection", "txtReason"), "Twice"));
+        Assert.Contains("There is nothing to moderate.", admin.Html);
+        Assert.DoesNotContain("Error:", admin.Html);
+    }
+
+    [Fact]
     public void OthersAreRefusedAndAnEmptyListSaysSo()
     {
         Db.Reset();
