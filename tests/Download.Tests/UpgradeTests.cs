@@ -13,7 +13,7 @@ public class UpgradeTests
               previewimage text, image text, filename text, clicks int, ratingvotes int, ratingtotal int, ratingaverage float, approved int,
               showemail int, downloadroles text);
             CREATE TABLE IF NOT EXISTS dnndownload_comments (commentid serial PRIMARY KEY, itemid int, createdbyuser text, createddate timestamp, comment text);
-            DELETE FROM modules WHERE tabid = 3;
+            DELETE FROM modules WHERE tabid = 3; DELETE FROM dnndownload_downloads;
             INSERT INTO tabs VALUES (3, 0, 'Old downloads', -1) ON CONFLICT DO NOTHING;
             INSERT INTO desktopmodules (modulename, friendlyname) VALUES ('DNNDownload', 'DNNDownload') ON CONFLICT DO NOTHING;
             INSERT INTO moduledefinitions (desktopmoduleid, friendlyname) SELECT desktopmoduleid, 'DNNDownload' FROM desktopmodules WHERE modulename = 'DNNDownload'
@@ -53,5 +53,12 @@ public class UpgradeTests
         Assert.Equal("plain zip", browser.Html);
         Assert.Equal("plain.zip", browser.Response.Content.Headers.ContentDisposition.FileName.Trim('"'));
         Db.Scalar("DELETE FROM modules WHERE moduleid = @p0; DELETE FROM modulesettings WHERE moduleid = @p0", module);
+
+        // an item whose file is gone stays behind, and the install step says so instead of success
+        module = (int)Db.Scalar("INSERT INTO modules (moduledefid, portalid, tabid, moduletitle) SELECT moduledefid, 0, 3, 'Old downloads' FROM moduledefinitions WHERE friendlyname = 'DNNDownload' RETURNING moduleid");
+        Db.Scalar(insert, module, "Old lost", "", "lost.zip");
+        Assert.DoesNotContain("successfuly", browser.Get("/Install.aspx"));
+        Assert.Equal("Old lost", Db.Scalar("SELECT name FROM dnndownload_downloads"));
+        Db.Scalar("DELETE FROM dnndownload_downloads; DELETE FROM modules WHERE moduleid = @p0", module);
     }
 }

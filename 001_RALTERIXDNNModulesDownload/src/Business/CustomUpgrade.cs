@@ -26,11 +26,12 @@ namespace RALTERIX.DNN.Modules.Download.Business
     {
         /// <summary>
         /// Returns a status text. Errors per item are logged and skipped; a failure for one module
-        /// appends its message and the loop goes on.
+        /// appends its message and the loop goes on. Any failure is reported instead of success.
         /// </summary>
         public string UpgradeDNNDownload()
         {
             string strResult = "";
+            string strErrors = "";
             try
             {
                 // Uses the current request's portal settings, so it must run inside an HTTP
@@ -65,7 +66,8 @@ namespace RALTERIX.DNN.Modules.Download.Business
                         portalPath = portalPath.Substring(0, portalPath.IndexOf("Portals") + 8) + mod.PortalID.ToString() + "/";
 
                         // These changes are made on the in-memory module object only; the stored
-                        // definition is changed by UpgradeUpdateModuleDefId after a move.
+                        // definition is changed by UpgradeUpdateModuleDefId after a move, or at
+                        // once for a module without items.
                         currentModule.ModuleDefID = moduleDefinitionID;
                         currentModule.FriendlyName = "DNNPortal-Download";
 
@@ -102,13 +104,18 @@ namespace RALTERIX.DNN.Modules.Download.Business
                                         uc.UpgradeDownloadDelete(UpInfo.ItemId);
                                         uc.UpgradeUpdateModuleDefId(moduleDefinitionID, UpInfo.ModuleId);
                                     }
+                                    else
+                                        strErrors = strErrors + " The files of " + UpInfo.Name + " could not be moved.";
                                 }
                                 catch (Exception ex)
                                 {
+                                    strErrors = strErrors + " " + ex.Message;
                                     Exceptions.LogException(ex);
                                 }
 
                             }
+                            if (arrUpDownload.Count == 0)
+                                uc.UpgradeUpdateModuleDefId(moduleDefinitionID, currentModule.ModuleID);
                             strResult = "Custom Upgrade DNNDownload Modules successfuly, you can now remove the module DNNDownload";
                             // Clears the host cache so pages pick up the changed module
                             // definitions.
@@ -116,7 +123,7 @@ namespace RALTERIX.DNN.Modules.Download.Business
                         }
                         catch (Exception ex)
                         {
-                            strResult = strResult + " " + ex.Message;
+                            strErrors = strErrors + " " + ex.Message;
                             Exceptions.LogException(ex);
                         }
                    
@@ -126,10 +133,10 @@ namespace RALTERIX.DNN.Modules.Download.Business
             }
             catch (Exception ex)
             {
-                return (strResult + " " + ex.Message);
+                return (strErrors + " " + ex.Message);
 
             }
-            return strResult;
+            return strErrors == "" ? strResult : strErrors;
         }
 
     }
