@@ -22,13 +22,13 @@ stop() {
 stop
 [ "${1:-}" = stop ] && exit 0
 
-dotnet build "$ROOT/002_RALTERIXDNNModulesDownloadData/src" -nologo -v q
+dotnet build "$ROOT/src/RALTERIX.DNNPortal.Download.SqlDataProvider" -nologo -v q
 mkdir -p "$SITE/bin" "$MODULE" "$SITE/Portals/0" "$RUN/tmp"
 cp -r "$ROOT"/stubs/DotNetNuke/site/. "$SITE/"
-cp "$ROOT"/002_RALTERIXDNNModulesDownloadData/src/bin/Debug/net48/*.dll "$SITE/bin/"
-(cd "$ROOT/001_RALTERIXDNNModulesDownload/src" && cp -r *.ascx *.dnn App_LocalResources Templates images MailTemplates "$MODULE/" &&
+cp "$ROOT"/src/RALTERIX.DNNPortal.Download.SqlDataProvider/bin/Debug/net48/*.dll "$SITE/bin/"
+(cd "$ROOT/src/RALTERIX.DNNPortal.Download" && cp -r *.ascx *.dnn App_LocalResources Templates images MailTemplates "$MODULE/" &&
   for page in *.aspx; do [ -e "$page" ] && cp "$page" "$MODULE/"; done; true)
-cp "$ROOT"/002_RALTERIXDNNModulesDownloadData/src/*.SqlDataProvider "$MODULE/"
+cp "$ROOT"/src/RALTERIX.DNNPortal.Download.SqlDataProvider/*.SqlDataProvider "$MODULE/"
 sed -i "s|@CONNECTION_STRING@|Host=127.0.0.1;Port=5432;Database=$DB_NAME;Username=$DB_USER;Password=$DB_PASSWORD|" "$SITE/web.config"
 
 # PostgreSQL on this machine: the role and the database when they are absent, then the host's tables.
