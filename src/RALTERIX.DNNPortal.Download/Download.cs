@@ -244,13 +244,13 @@ namespace RALTERIX.DNN.Modules.Download
 						{
 							// add the text section				
 							// add the control
-							plhTemplate.Controls.Add(new LiteralControl(mainTemplate[i].ToString()));
+							plhTemplate.Controls.Add(new LiteralControl(mainTemplate[i]));
 							if (i < mainTemplate.Length-1)
 							{														
-								switch ((Skinning.MainSkinNodes)System.Enum.Parse(typeof(Skinning.MainSkinNodes),mainTemplate[i+1].ToString(),true)) 
+								switch ((Skinning.MainSkinNodes)System.Enum.Parse(typeof(Skinning.MainSkinNodes),mainTemplate[i+1],true)) 
 								{
 									case Skinning.MainSkinNodes.EDIT:
-										if (System.Web.HttpContext.Current.User.Identity.Name.ToString()==objDownload.CreatedByUser.ToString() | PortalSecurity.HasEditPermissions(ModuleId)  | PortalSecurity.IsInRole(PortalSettings.AdministratorRoleName))
+										if (System.Web.HttpContext.Current.User.Identity.Name==objDownload.CreatedByUser | PortalSecurity.HasEditPermissions(ModuleId)  | PortalSecurity.IsInRole(PortalSettings.AdministratorRoleName))
 										{		
 											// show edit
 											ImageButton edit = new ImageButton();
@@ -312,14 +312,14 @@ namespace RALTERIX.DNN.Modules.Download
 									case Skinning.MainSkinNodes.TITLE:										
 										// add the title
 										Label liLabel = new Label();
-										liLabel.Text = objDownload.Name.ToString();
+										liLabel.Text = objDownload.Name;
 										liLabel.CssClass = Skinning.GetSkinValue(mainXmlDocument,Skinning.MainSkinNodes.TITLE.ToString(),"CssClass","Head");										
 										plhTemplate.Controls.Add(liLabel);
 										break;
 									case Skinning.MainSkinNodes.AUTHOR:										
 										// add the author label
 										Label author = new Label();
-										author.Text = objDownload.Author.ToString();
+										author.Text = objDownload.Author;
 										author.CssClass = Skinning.GetSkinValue(mainXmlDocument,Skinning.MainSkinNodes.AUTHOR.ToString(),"CssClass","normal");
 										plhTemplate.Controls.Add(author);										
 										break;
@@ -328,7 +328,7 @@ namespace RALTERIX.DNN.Modules.Download
 										if (objDownload.ShowEMail == 1)
 										{
 											LiteralControl authorEmail = new LiteralControl();
-											authorEmail.Text = objDownload.AuthorEmail.ToString();
+											authorEmail.Text = objDownload.AuthorEmail;
 											plhTemplate.Controls.Add(authorEmail);										
 										}
 										break;
@@ -342,14 +342,14 @@ namespace RALTERIX.DNN.Modules.Download
 									case Skinning.MainSkinNodes.DESCRIPTION:										
 										// add the description label
 										Label descriptionLabel = new Label();
-										descriptionLabel.Text = objDownload.Description.ToString();
+										descriptionLabel.Text = objDownload.Description;
 										descriptionLabel.CssClass = Skinning.GetSkinValue(mainXmlDocument,Skinning.MainSkinNodes.DESCRIPTION.ToString(),"CssClass","normal");
 										plhTemplate.Controls.Add(descriptionLabel);										
 										break;
 									case Skinning.MainSkinNodes.FILESIZE:										
 										// add the filesize label
 										Label fileSizeLabel = new Label();
-										fileSizeLabel.Text = objDownload.FileSize.ToString();
+										fileSizeLabel.Text = objDownload.FileSize;
 										fileSizeLabel.CssClass = Skinning.GetSkinValue(mainXmlDocument,Skinning.MainSkinNodes.FILESIZE.ToString(),"CssClass","normal");
 										plhTemplate.Controls.Add(fileSizeLabel);										
 										break;
@@ -369,12 +369,12 @@ namespace RALTERIX.DNN.Modules.Download
 										break;
 									case Skinning.MainSkinNodes.IMAGE:
 										// add the image url
-										plhTemplate.Controls.Add(new LiteralControl(FormatImageURL(objDownload.Image.ToString(),objDownload.CreatedByUser.ToString())));
+										plhTemplate.Controls.Add(new LiteralControl(FormatImageURL(objDownload.Image,objDownload.CreatedByUser)));
 										break;
 									case Skinning.MainSkinNodes.THUMBNAIL:
 										// add the thumbnail url
 										int width	 = Convert.ToInt32(Skinning.GetSkinValue(mainXmlDocument,Skinning.MainSkinNodes.THUMBNAIL.ToString(),"Width","150"));
-										plhTemplate.Controls.Add(new LiteralControl(FormatPreviewImageURL(objDownload.Image.ToString(), width, objDownload.CreatedByUser.ToString())));
+										plhTemplate.Controls.Add(new LiteralControl(FormatPreviewImageURL(objDownload.Image, width, objDownload.CreatedByUser)));
 										break;
 									case Skinning.MainSkinNodes.DOWNLOAD:										
 										isDownloadAllowed = Utils.hasRolePermission(objDownload.DownloadRoles);
@@ -547,7 +547,7 @@ namespace RALTERIX.DNN.Modules.Download
 							String mySubject = HttpUtility.HtmlDecode(Utils.removeHtmlTags(myMail[(int)Notification.MailItems.SUBJECT]));
 							String myBody = HttpUtility.HtmlDecode(myMail[(int)Notification.MailItems.BODY]);
 							String myFooter = HttpUtility.HtmlDecode(myMail[(int)Notification.MailItems.FOOTER]);
-							if (objDownload != null && objDownload.AuthorEmail.ToString() != "")
+							if (objDownload != null && objDownload.AuthorEmail != "")
 							{
 								mySubject = mySubject.Replace("[AUTHOR]", txtCommentUserName.Text);
 								mySubject = mySubject.Replace("[FILENAME]", objDownload.Name);
@@ -591,7 +591,7 @@ namespace RALTERIX.DNN.Modules.Download
 							String mySubject = HttpUtility.HtmlDecode(Utils.removeHtmlTags(myMail[(int)Notification.MailItems.SUBJECT]));
 							String myBody = HttpUtility.HtmlDecode(myMail[(int)Notification.MailItems.BODY]);
 							String myFooter = HttpUtility.HtmlDecode(myMail[(int)Notification.MailItems.FOOTER]);
-							if (objDownload != null && objDownload.AuthorEmail.ToString() != "")
+							if (objDownload != null && objDownload.AuthorEmail != "")
 							{
 								mySubject = mySubject.Replace("[FILENAME]", objDownload.Name);
 								mySubject = mySubject.Replace("[PORTALNAME]", PortalSettings.PortalName);
@@ -818,7 +818,7 @@ namespace RALTERIX.DNN.Modules.Download
 			}
 			try
 			{
-				myMessageCols = Convert.ToInt32(objDLController.GetByModules(ModuleId,"","UpdateDate",0,"",isAdmin).Count);
+				myMessageCols = objDLController.GetByModules(ModuleId,"","UpdateDate",0,"",isAdmin).Count;
 			}
 			catch
 			{
@@ -836,10 +836,10 @@ namespace RALTERIX.DNN.Modules.Download
 				{
 					// add the text section				
 					// add the control
-					panRatings.Controls.Add(new LiteralControl(ratingTemplate[i].ToString()));
+					panRatings.Controls.Add(new LiteralControl(ratingTemplate[i]));
 					if (i < ratingTemplate.Length-1)
 					{						
-						switch ((Skinning.RatingSkinNodes)System.Enum.Parse(typeof(Skinning.RatingSkinNodes),ratingTemplate[i+1].ToString(),true))
+						switch ((Skinning.RatingSkinNodes)System.Enum.Parse(typeof(Skinning.RatingSkinNodes),ratingTemplate[i+1],true))
 						{
 							// add the ratings vote count
 							case Skinning.RatingSkinNodes.VOTES:
@@ -908,10 +908,10 @@ namespace RALTERIX.DNN.Modules.Download
 				{
 					// add the text section				
 					// add the control
-					panComments.Controls.Add(new LiteralControl(commentTemplate[i].ToString()));
+					panComments.Controls.Add(new LiteralControl(commentTemplate[i]));
 					if (i < commentTemplate.Length-1)
 					{						
-						switch ((Skinning.CommentSkinNodes)System.Enum.Parse(typeof(Skinning.CommentSkinNodes),commentTemplate[i+1].ToString(),true))
+						switch ((Skinning.CommentSkinNodes)System.Enum.Parse(typeof(Skinning.CommentSkinNodes),commentTemplate[i+1],true))
 						{
 							// add the number of comments
 							case Skinning.CommentSkinNodes.COUNT:								
@@ -928,16 +928,16 @@ namespace RALTERIX.DNN.Modules.Download
 								commentGrid.ShowHeader = false;
 								commentGrid.AutoGenerateColumns = false;
 								commentGrid.CssClass = Skinning.GetSkinValue(commentXmlDocument,Skinning.CommentSkinNodes.GRID.ToString(),"CssClass","normal");								
-								commentGrid.BorderColor = (Color)ColorTranslator.FromHtml(Skinning.GetSkinValue(commentXmlDocument,Skinning.CommentSkinNodes.GRID.ToString(),"BorderColor","black"));
+								commentGrid.BorderColor = ColorTranslator.FromHtml(Skinning.GetSkinValue(commentXmlDocument,Skinning.CommentSkinNodes.GRID.ToString(),"BorderColor","black"));
 								commentGrid.BorderStyle = (BorderStyle)System.Enum.Parse(typeof(BorderStyle),Skinning.GetSkinValue(commentXmlDocument,Skinning.CommentSkinNodes.GRID.ToString(),"BorderStyle","None"));								
 								commentGrid.BorderWidth = Unit.Parse(Skinning.GetSkinValue(commentXmlDocument,Skinning.CommentSkinNodes.GRID.ToString(),"BorderWidth","0"));								
 								commentGrid.CellPadding = Convert.ToInt32(Skinning.GetSkinValue(commentXmlDocument,Skinning.CommentSkinNodes.GRID.ToString(),"CellPadding","0"));								
 								commentGrid.CellSpacing = Convert.ToInt32(Skinning.GetSkinValue(commentXmlDocument,Skinning.CommentSkinNodes.GRID.ToString(),"CellSpacing","0"));								
 								commentGrid.Width = Unit.Parse(Skinning.GetSkinValue(commentXmlDocument,Skinning.CommentSkinNodes.GRID.ToString(),"Width","100%"));								
-								commentGrid.ItemStyle.BackColor = (Color)ColorTranslator.FromHtml(Skinning.GetSkinValue(commentXmlDocument,Skinning.CommentSkinNodes.GRID.ToString(),"ItemStyle.BackColor","white"));
-								commentGrid.ItemStyle.ForeColor = (Color)ColorTranslator.FromHtml(Skinning.GetSkinValue(commentXmlDocument,Skinning.CommentSkinNodes.GRID.ToString(),"ItemStyle.ForeColor","black"));
-								commentGrid.AlternatingItemStyle.BackColor = (Color)ColorTranslator.FromHtml(Skinning.GetSkinValue(commentXmlDocument,Skinning.CommentSkinNodes.GRID.ToString(),"AlternatingItemStyle.BackColor","white"));
-								commentGrid.AlternatingItemStyle.ForeColor = (Color)ColorTranslator.FromHtml(Skinning.GetSkinValue(commentXmlDocument,Skinning.CommentSkinNodes.GRID.ToString(),"AlternatingItemStyle.ForeColor","black"));
+								commentGrid.ItemStyle.BackColor = ColorTranslator.FromHtml(Skinning.GetSkinValue(commentXmlDocument,Skinning.CommentSkinNodes.GRID.ToString(),"ItemStyle.BackColor","white"));
+								commentGrid.ItemStyle.ForeColor = ColorTranslator.FromHtml(Skinning.GetSkinValue(commentXmlDocument,Skinning.CommentSkinNodes.GRID.ToString(),"ItemStyle.ForeColor","black"));
+								commentGrid.AlternatingItemStyle.BackColor = ColorTranslator.FromHtml(Skinning.GetSkinValue(commentXmlDocument,Skinning.CommentSkinNodes.GRID.ToString(),"AlternatingItemStyle.BackColor","white"));
+								commentGrid.AlternatingItemStyle.ForeColor = ColorTranslator.FromHtml(Skinning.GetSkinValue(commentXmlDocument,Skinning.CommentSkinNodes.GRID.ToString(),"AlternatingItemStyle.ForeColor","black"));
 								// add column and template for edit button								
 								TemplateColumn editColumn = new TemplateColumn();
 								editColumn.ItemTemplate = new EditCommentColumnTemplate();
@@ -961,7 +961,7 @@ namespace RALTERIX.DNN.Modules.Download
 								{
 									UserController objUser = new UserController();
 									UserInfo ui = objUser.GetUser(PortalSettings.PortalId, UserId);
-									txtUserName.Text = ui.FullName.ToString();
+									txtUserName.Text = ui.FullName;
 									txtUserName.Enabled = false;
 								}
 								else

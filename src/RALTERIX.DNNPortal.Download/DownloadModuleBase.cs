@@ -28,7 +28,7 @@ namespace RALTERIX.DNN.Modules.Download
         private void IncrementDownloads(int ItemID)
         {
             RALTERIX.DNN.Modules.Download.Business.DownloadController download = new RALTERIX.DNN.Modules.Download.Business.DownloadController();
-            download.UpdateDownloadClicks(System.Convert.ToInt32(ItemID));
+            download.UpdateDownloadClicks(ItemID);
         }
 
         private void AddLog(int ItemID)

@@ -86,12 +86,12 @@ namespace RALTERIX.DNN.Modules.Download
 					string mailSubject = "";					
 					
 					// Send email to the uploader
-					if (objDownload != null && objDownload.AuthorEmail.ToString() != "" )
+					if (objDownload != null && objDownload.AuthorEmail != "" )
 					{
 						mailMsg = Localization.GetString("msgApproveMailBody", LocalResourceFile);
 						mailSubject = Localization.GetString("msgApproveMailSubject", LocalResourceFile);
-						mailMsg = mailMsg.Replace("[AUTHOR]", objDownload.Author.ToString());
-						mailMsg = mailMsg.Replace("[FILENAME]", objDownload.FileName.ToString());
+						mailMsg = mailMsg.Replace("[AUTHOR]", objDownload.Author);
+						mailMsg = mailMsg.Replace("[FILENAME]", objDownload.FileName);
 						mailMsg = mailMsg.Replace("[PORTALNAME]", PortalSettings.PortalName );
 						mailMsg = mailMsg.Replace("[WEBSITE]", DotNetNuke.Common.Globals.NavigateURL ( TabId, "", "ItemID=" + objDownload.ItemId.ToString() ) );
 						mailMsg = mailMsg.Replace("[CRLF]", Environment.NewLine );
@@ -118,12 +118,12 @@ namespace RALTERIX.DNN.Modules.Download
 					mailMsg = "";
 					mailSubject = "";					
 					
-					if (objDownload != null && objUserInfo != null && objDownload.AuthorEmail.ToString() != "" )
+					if (objDownload != null && objUserInfo != null && objDownload.AuthorEmail != "" )
 					{
 						mailMsg = Localization.GetString("msgRejectMailBody", LocalResourceFile);
 						mailSubject = Localization.GetString("msgRejectMailSubject", LocalResourceFile);
-						mailMsg = mailMsg.Replace("[AUTHOR]", objDownload.Author.ToString() );
-						mailMsg = mailMsg.Replace("[FILENAME]", objDownload.FileName.ToString() );
+						mailMsg = mailMsg.Replace("[AUTHOR]", objDownload.Author );
+						mailMsg = mailMsg.Replace("[FILENAME]", objDownload.FileName );
 						mailMsg = mailMsg.Replace("[PORTALNAME]", PortalSettings.PortalName );
 						mailMsg = mailMsg.Replace("[WEBSITE]", DotNetNuke.Common.Globals.GetPortalDomainName(this.PortalAlias.HTTPAlias,Request,true));
 						mailMsg = mailMsg.Replace("[CRLF]", Environment.NewLine );
@@ -137,7 +137,7 @@ namespace RALTERIX.DNN.Modules.Download
 					{						
 						if (objDownload != null && objDownload.FileName!="") 
 						{     						
-							String destinationFile = Server.MapPath(moduleSettings.DownloadFolder + objDownload.CreatedByUser.ToString() + "//" + objDownload.FileName.ToString());					
+							String destinationFile = Server.MapPath(moduleSettings.DownloadFolder + objDownload.CreatedByUser + "//" + objDownload.FileName);					
 							if (File.Exists(destinationFile)) 
 							{
 								File.SetAttributes(destinationFile, FileAttributes.Normal);
@@ -147,7 +147,7 @@ namespace RALTERIX.DNN.Modules.Download
 
 						if (objDownload != null && objDownload.Image!="") 
 						{
-							String destinationFile = Server.MapPath(moduleSettings.DownloadFolder + objDownload.CreatedByUser.ToString() + "//" + objDownload.Image.ToString());
+							String destinationFile = Server.MapPath(moduleSettings.DownloadFolder + objDownload.CreatedByUser + "//" + objDownload.Image);
 							if (File.Exists(destinationFile)) 
 							{
 								File.SetAttributes(destinationFile, FileAttributes.Normal);
@@ -222,16 +222,16 @@ namespace RALTERIX.DNN.Modules.Download
 				DownloadInfo objItem = new DownloadInfo();		
 				objItem = (DownloadInfo)e.Item.DataItem;
 			        
-				if (objItem.FileName.ToString().Length == 0) 
+				if (objItem.FileName.Length == 0) 
 					lnkbViewFile.Visible = false;
 									
 				Label lblClickToView = (Label)tblItem.Rows[0].Cells[0].FindControl("lblClickToView");
 				HyperLink hlImage = (HyperLink)tblItem.Rows[0].Cells[0].FindControl("hlImage");
 				hlImage.Target = "_blank";
-				hlImage.NavigateUrl = FormatImageURL(objItem.Image.ToString(), objItem.CreatedByUser.ToString());
-			        hlImage.ImageUrl = FormatPreviewImageURL(objItem.Image.ToString(), objItem.CreatedByUser.ToString());
+				hlImage.NavigateUrl = FormatImageURL(objItem.Image, objItem.CreatedByUser);
+			        hlImage.ImageUrl = FormatPreviewImageURL(objItem.Image, objItem.CreatedByUser);
 				
-				if (objItem.Image.ToString().Length == 0) 
+				if (objItem.Image.Length == 0) 
 				{
 					lblClickToView.Visible = false;
 					hlImage.Visible = false;
@@ -247,16 +247,16 @@ namespace RALTERIX.DNN.Modules.Download
 				Label lblItemDetails = (Label)tblItem.Rows[0].Cells[0].FindControl("lblItemDetails");
 									
 				//embed data items into the item details label text				
-				if (objItem.Author.ToString().Length > 0 ) 
-					lblItemDetails.Text = "<span class='SubHead'>" + Localization.GetString("defTemplateAuthor", LocalResourceFile) + "</span>" + HttpUtility.HtmlEncode(objItem.Author.ToString()) + "<br>" ;
+				if (objItem.Author.Length > 0 ) 
+					lblItemDetails.Text = "<span class='SubHead'>" + Localization.GetString("defTemplateAuthor", LocalResourceFile) + "</span>" + HttpUtility.HtmlEncode(objItem.Author) + "<br>" ;
 				
-				if (objItem.AuthorEmail.ToString().Length > 0 ) 
-					lblItemDetails.Text += "<span class='SubHead'>" + Localization.GetString("defTemplateAuthorEmail", LocalResourceFile) + "</span><a href=\"mailto:" + HttpUtility.HtmlEncode(objItem.AuthorEmail.ToString()) + "\">" + HttpUtility.HtmlEncode(objItem.AuthorEmail.ToString()) + "</a><br><br>";
-				else if (objItem.Author.ToString().Length > 0 ) 
+				if (objItem.AuthorEmail.Length > 0 ) 
+					lblItemDetails.Text += "<span class='SubHead'>" + Localization.GetString("defTemplateAuthorEmail", LocalResourceFile) + "</span><a href=\"mailto:" + HttpUtility.HtmlEncode(objItem.AuthorEmail) + "\">" + HttpUtility.HtmlEncode(objItem.AuthorEmail) + "</a><br><br>";
+				else if (objItem.Author.Length > 0 ) 
 					lblItemDetails.Text += "<br>";
 					
-				if (objItem.FileSize.ToString() != "0") 
-					lblItemDetails.Text += "<span class='SubHead'>" + Localization.GetString("defTemplateFileSize", LocalResourceFile) + "</span>" + objItem.FileSize.ToString() + "<br>";
+				if (objItem.FileSize != "0") 
+					lblItemDetails.Text += "<span class='SubHead'>" + Localization.GetString("defTemplateFileSize", LocalResourceFile) + "</span>" + objItem.FileSize + "<br>";
 				
 				if (objItem.Downloads.ToString() != "0") 
 					lblItemDetails.Text += "<span class='SubHead'>" + Localization.GetString("defTemplateDownloads", LocalResourceFile) + "</span>" + objItem.Downloads.ToString() + "<br><br>";
@@ -264,8 +264,8 @@ namespace RALTERIX.DNN.Modules.Download
 				lblItemDetails.Text += "<span class='SubHead'>" + Localization.GetString("defTemplateCreated", LocalResourceFile) + "</span>" + objItem.CreatedDate.ToString() + "<br>";
 				lblItemDetails.Text += "<span class='SubHead'>" + Localization.GetString("defTemplateUpdated", LocalResourceFile) + "</span>" + objItem.UpdatedDate.ToString() + "<br><br>";
 				
-				if (objItem.Description.ToString().Length > 0)
-					lblItemDetails.Text += "<span class='SubHead'>" + Localization.GetString("defTemplateDescription", LocalResourceFile) + "</span><br>" + new PortalSecurity().InputFilter(objItem.Description.ToString(), PortalSecurity.FilterFlag.NoScripting);	
+				if (objItem.Description.Length > 0)
+					lblItemDetails.Text += "<span class='SubHead'>" + Localization.GetString("defTemplateDescription", LocalResourceFile) + "</span><br>" + new PortalSecurity().InputFilter(objItem.Description, PortalSecurity.FilterFlag.NoScripting);	
 				else
 					lblItemDetails.Text += "<span class='SubHead'>" + Localization.GetString("defTemplateDescription", LocalResourceFile) + "</span><br>No description";
 			}							

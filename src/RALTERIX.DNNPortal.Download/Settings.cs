@@ -162,13 +162,13 @@ namespace RALTERIX.DNN.Modules.Download
 			ds.ShowTitle = this.chkShowTitle.Checked;
 			ds.AutoPreview = chkAutoPreview.Checked;
 			ds.DefaultLog = chkDefaultLog.Checked;
-			ds.SortOrder = this.cboDefaultSortOrder.SelectedValue.ToString();
+			ds.SortOrder = this.cboDefaultSortOrder.SelectedValue;
 			ds.Description = this.ftbDesktopText.Text;
 			// SelectedItem is null when the list has no items, for example when the Templates
 			// folder does not exist or has no subfolders. Then the .Value access throws. The same
 			// applies to cboRatingsImages on the next line.
-			ds.Template = this.cboTemplate.SelectedItem.Value.ToString();
-			ds.RatingsImages = this.cboRatingsImages.SelectedItem.Value.ToString();
+			ds.Template = this.cboTemplate.SelectedItem.Value;
+			ds.RatingsImages = this.cboRatingsImages.SelectedItem.Value;
 			ds.RatingNotification = this.chkRatingNotification.Checked;
 			ds.CommentNotification = this.chkCommentNotification.Checked;
 			ds.UploadNotification = this.chkUploadNotification.Checked;

@@ -83,7 +83,7 @@ namespace RALTERIX.DNN.Modules.Download.Business
                                 {
                                     // Records and comments move only when the files moved, so a
                                     // failed move leaves the old item in place for a later run.
-                                    if (uc.MoveFile(UpInfo.FileName.ToString(), UpInfo.Image.ToString(), fromDnnDownload, destFolder, UpInfo.CreatedByUser.ToString(), oldModuleFolder))
+                                    if (uc.MoveFile(UpInfo.FileName, UpInfo.Image, fromDnnDownload, destFolder, UpInfo.CreatedByUser, oldModuleFolder))
                                     {
                                         int newItemId = Downloadtlc.Add(UpInfo.ToDownloadInfo());
                                         ArrayList arrComments = uc.UpgradeGetCommentsByItem(UpInfo.ItemId);

@@ -309,7 +309,7 @@ namespace RALTERIX.DNN.Modules.Download.Business
                     {
                         // Errors are returned as text and logged instead of thrown, so Save can
                         // collect messages from file and image.
-                        msg += string.Format(Localization.GetString("msgFileSaveError", LocalResourceFile), fileName, exc.Message.ToString());
+                        msg += string.Format(Localization.GetString("msgFileSaveError", LocalResourceFile), fileName, exc.Message);
                         Exceptions.LogException(exc);
                     }
                 }
@@ -358,7 +358,7 @@ namespace RALTERIX.DNN.Modules.Download.Business
                     }
                     catch (Exception exc)
                     {
-                        msg += string.Format(Localization.GetString("msgFileSaveError", LocalResourceFile), fileName, exc.Message.ToString());
+                        msg += string.Format(Localization.GetString("msgFileSaveError", LocalResourceFile), fileName, exc.Message);
                         Exceptions.LogException(exc);
                     }
                 }
@@ -413,7 +413,7 @@ namespace RALTERIX.DNN.Modules.Download.Business
                     }
                     catch (Exception exc)
                     {
-                        msg += string.Format(Localization.GetString("msgFileSaveError", LocalResourceFile), fileName, exc.Message.ToString());
+                        msg += string.Format(Localization.GetString("msgFileSaveError", LocalResourceFile), fileName, exc.Message);
                         Exceptions.LogException(exc);
                     }
                 }
@@ -461,7 +461,7 @@ namespace RALTERIX.DNN.Modules.Download.Business
                     }
                     catch (Exception exc)
                     {
-                        msg += string.Format(Localization.GetString("msgFileSaveError", LocalResourceFile), fileName, exc.Message.ToString());
+                        msg += string.Format(Localization.GetString("msgFileSaveError", LocalResourceFile), fileName, exc.Message);
                         Exceptions.LogException(exc);
                     }
                 }
@@ -495,7 +495,7 @@ namespace RALTERIX.DNN.Modules.Download.Business
                 // A new item without a file gets "0 K"; an update without a new file keeps its
                 // stored size and name.
                 if (UploadInfo.ItemId == -1)
-                    UploadInfo.FileSize = String.Format("{0:#,###}", Convert.ToInt32(0).ToString()) + " K";
+                    UploadInfo.FileSize = String.Format("{0:#,###}", "0") + " K";
             }
 
             string mimeTypeImage;

@@ -72,8 +72,7 @@ namespace RALTERIX.DNN.Modules.Download.Business
                 }
                 catch (Exception exc)
                 {
-                    // The sender is cast to PortalModuleBase to report the error on that module.
-                    Exceptions.ProcessModuleLoadException((PortalModuleBase)sender, exc);
+                    Exceptions.ProcessModuleLoadException(sender, exc);
                 }
                 finally
                 {
@@ -117,30 +116,30 @@ namespace RALTERIX.DNN.Modules.Download.Business
             if (File.Exists(sender.MapPath(sender.ModulePath + MAIL_TEMPLATE_FOLDER + templateFolder + strLocalPath + TEMPLATE_SUBJECT)))
             {
                 //Found language specific Email template - work out path to local language specific Folder
-                strRetVal[Convert.ToInt32(MailItems.SUBJECT)] = sender.MapPath(sender.ModulePath + MAIL_TEMPLATE_FOLDER + templateFolder + strLocalPath + TEMPLATE_SUBJECT);
+                strRetVal[(int)MailItems.SUBJECT] = sender.MapPath(sender.ModulePath + MAIL_TEMPLATE_FOLDER + templateFolder + strLocalPath + TEMPLATE_SUBJECT);
             }
             else
             {
                 //Get Default from Email root
-                strRetVal[Convert.ToInt32(MailItems.SUBJECT)] = sender.MapPath(sender.ModulePath + MAIL_TEMPLATE_FOLDER + templateFolder + TEMPLATE_SUBJECT);
+                strRetVal[(int)MailItems.SUBJECT] = sender.MapPath(sender.ModulePath + MAIL_TEMPLATE_FOLDER + templateFolder + TEMPLATE_SUBJECT);
             }
 
             if (File.Exists(sender.MapPath(sender.ModulePath + MAIL_TEMPLATE_FOLDER + templateFolder + strLocalPath + TEMPLATE_BODY)))
             {
-                strRetVal[Convert.ToInt32(MailItems.BODY)] = sender.MapPath(sender.ModulePath + MAIL_TEMPLATE_FOLDER + templateFolder + strLocalPath + TEMPLATE_BODY);
+                strRetVal[(int)MailItems.BODY] = sender.MapPath(sender.ModulePath + MAIL_TEMPLATE_FOLDER + templateFolder + strLocalPath + TEMPLATE_BODY);
             }
             else
             {
-                strRetVal[Convert.ToInt32(MailItems.BODY)] = sender.MapPath(sender.ModulePath + MAIL_TEMPLATE_FOLDER + templateFolder + TEMPLATE_BODY);
+                strRetVal[(int)MailItems.BODY] = sender.MapPath(sender.ModulePath + MAIL_TEMPLATE_FOLDER + templateFolder + TEMPLATE_BODY);
             }
 
             if (File.Exists(sender.MapPath(sender.ModulePath + MAIL_TEMPLATE_FOLDER + templateFolder + strLocalPath + TEMPLATE_FOOTER)))
             {
-                strRetVal[Convert.ToInt32(MailItems.FOOTER)] = sender.MapPath(sender.ModulePath + MAIL_TEMPLATE_FOLDER + templateFolder + strLocalPath + TEMPLATE_FOOTER);
+                strRetVal[(int)MailItems.FOOTER] = sender.MapPath(sender.ModulePath + MAIL_TEMPLATE_FOLDER + templateFolder + strLocalPath + TEMPLATE_FOOTER);
             }
             else
             {
-                strRetVal[Convert.ToInt32(MailItems.FOOTER)] = sender.MapPath(sender.ModulePath + MAIL_TEMPLATE_FOLDER + templateFolder + TEMPLATE_FOOTER);
+                strRetVal[(int)MailItems.FOOTER] = sender.MapPath(sender.ModulePath + MAIL_TEMPLATE_FOLDER + templateFolder + TEMPLATE_FOOTER);
             }
             return strRetVal;
         }

@@ -146,7 +146,7 @@ namespace RALTERIX.DNN.Modules.Download.Business
                 item = new ListItem();
                 item.Text = _roledefination.RoleName;
                 item.Value = _roledefination.RoleID.ToString();
-                if (Convert.ToBoolean((";" + roles).IndexOf(";" + item.Value + ";") > -1) | (Convert.ToBoolean(item.Value == AdministratorRoleId.ToString())))
+                if ((";" + roles).IndexOf(";" + item.Value + ";") > -1 | item.Value == AdministratorRoleId.ToString())
                     item.Selected = true;
                 else
                     item.Selected = false;
@@ -158,7 +158,7 @@ namespace RALTERIX.DNN.Modules.Download.Business
             item = new ListItem();
             item.Value = "-1";
             item.Text = "All Users";
-            if (Convert.ToBoolean(roles.IndexOf(item.Value + ";") > -1))
+            if (roles.IndexOf(item.Value + ";") > -1)
                 item.Selected = true;
             else
                 item.Selected = false;
