@@ -221,8 +221,7 @@ namespace RALTERIX.DNN.Modules.Download
 			{
 				try
 				{
-					DownloadInfo objDownload = new DownloadInfo();
-					objDownload = (DownloadInfo)e.Item.DataItem;					
+					DownloadInfo objDownload = (DownloadInfo)e.Item.DataItem;					
 					if (moduleSettings.AutoPreview && objDownload.Image == "" && Utils.IsImageFile(PortalSettings, objDownload.FileName))
 						// set the preview graphic to the file itself for image files
 						objDownload.Image = objDownload.FileName;
@@ -423,8 +422,7 @@ namespace RALTERIX.DNN.Modules.Download
 										hypRating.CommandArgument = objDownload.ItemId.ToString();
 										String imageSet = moduleSettings.RatingsImages;
 										hypRating.ImageUrl = ModulePath + "images/ratings/" + imageSet + "/" + imageSet + objDownload.RatingAverage.ToString() + ".gif";
-										String strRatingToolTip;
-										strRatingToolTip = Localization.GetString("msgSkinToolTipRatings", LocalResourceFile);
+										String strRatingToolTip = Localization.GetString("msgSkinToolTipRatings", LocalResourceFile);
 										strRatingToolTip = strRatingToolTip.Replace("[RATINGAVERAGE]", objDownload.RatingAverage.ToString());
 										strRatingToolTip = strRatingToolTip.Replace("[RATINGVOTES]", objDownload.RatingVotes.ToString());
 										hypRating.ToolTip = strRatingToolTip;
@@ -470,7 +468,6 @@ namespace RALTERIX.DNN.Modules.Download
 
 		private void dgItems_ItemCommand(object source, DataGridCommandEventArgs e)
 		{
-			HtmlTable tblComment = (HtmlTable)e.Item.Cells[0].FindControl("tblComments");
 			DownloadController objController = new DownloadController();
 			CommentController objCommController = new CommentController();
 			DownloadInfo objDownload = objController.GetItem(Convert.ToInt32(e.CommandArgument));
@@ -672,12 +669,11 @@ namespace RALTERIX.DNN.Modules.Download
 		{
 			if (e.Item.ItemType == ListItemType.Item | e.Item.ItemType == ListItemType.AlternatingItem)
 			{
-				CommentInfo objComment = new CommentInfo();
-				objComment.CommentID = Convert.ToInt32(DataBinder.Eval(e.Item.DataItem, "CommentID"));
+				int commentID = Convert.ToInt32(DataBinder.Eval(e.Item.DataItem, "CommentID"));
 				HyperLink edit = (HyperLink)e.Item.Cells[0].FindControl("hypEdit");
 				if (edit != null)
 				{
-					edit.NavigateUrl = EditUrl("CommentID",objComment.CommentID.ToString(),"EditComment");
+					edit.NavigateUrl = EditUrl("CommentID",commentID.ToString(),"EditComment");
 					if (PortalSecurity.HasEditPermissions(ModuleId) | PortalSecurity.IsInRole(PortalSettings.AdministratorRoleName))
 						edit.Visible = true;
 					else
@@ -1030,20 +1026,11 @@ namespace RALTERIX.DNN.Modules.Download
 			#region Comment Column Template
 			public void BindCommentColumnTemplate(Object sender, System.EventArgs e) 
 			{				
-				StringBuilder strComment = new StringBuilder();
 				// Get the Label control to bind the value to its Text property.
 				Label temp = (Label) sender;
-				// Check if a Control has been passed 
-				Control ctl = (Control) sender;
-				String skin = Localization.GetString("msgComment.Text", ctl.TemplateSourceDirectory + "/App_LocalResources/Download");
+				String skin = Localization.GetString("msgComment.Text", temp.TemplateSourceDirectory + "/App_LocalResources/Download");
 				// Get the DataGridItem object that contains the Label control.
 				DataGridItem container = (DataGridItem) temp.NamingContainer;
-				strComment.Append("<b>On ");
-				strComment.Append(Convert.ToString(DataBinder.Eval(container.DataItem,"CreatedDate")));
-				strComment.Append(" ");
-				strComment.Append(Convert.ToString(DataBinder.Eval(container.DataItem,"CreatedByUser")));
-				strComment.Append(" said</b><br>");
-				strComment.Append(Convert.ToString(DataBinder.Eval(container.DataItem,"Comment")));
 				temp.Text = String.Format(skin,Convert.ToString(DataBinder.Eval(container.DataItem,"CreatedDate")),Convert.ToString(DataBinder.Eval(container.DataItem,"CreatedByUser")),Convert.ToString(DataBinder.Eval(container.DataItem,"Comment")));
 			}	 
 

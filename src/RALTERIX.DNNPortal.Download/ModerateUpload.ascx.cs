@@ -219,8 +219,7 @@ namespace RALTERIX.DNN.Modules.Download
 					
 				LinkButton lnkbViewFile = (LinkButton)tblItem.Rows[0].Cells[0].FindControl("btnViewFile");
 										
-				DownloadInfo objItem = new DownloadInfo();		
-				objItem = (DownloadInfo)e.Item.DataItem;
+				DownloadInfo objItem = (DownloadInfo)e.Item.DataItem;
 			        
 				if (objItem.FileName.Length == 0) 
 					lnkbViewFile.Visible = false;

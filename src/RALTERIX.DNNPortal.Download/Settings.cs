@@ -91,7 +91,7 @@ namespace RALTERIX.DNN.Modules.Download
 			// The list is rebuilt from the folder names under images/ratings each time, so adding
 			// a subfolder there adds a choice without any code change.
 			this.cboRatingsImages.Items.Clear();
-			ListItem li = new ListItem();
+			ListItem li;
 			string imagePath = this.Request.MapPath(this.ModulePath  + "images/ratings");
 			if ( Directory.Exists(imagePath))
 			{

@@ -92,7 +92,6 @@ namespace RALTERIX.DNN.Modules.Download.Business
 			FolderController fc = new FolderController();
 			// Folders are mapped before any check, so each path below is built from the same four
 			// mapped roots.
-			string rootSourceFolder = fc.GetMappedDirectory(sourceFolder);
 			string rootTargetFolder = fc.GetMappedDirectory(targetFolder);
 			string imageSourceFolder = fc.GetMappedDirectory(sourceFolder + userFolder);
 			string imageTargetFolder = fc.GetMappedDirectory(targetFolder + userFolder);

@@ -32,9 +32,7 @@ namespace RALTERIX.DNN.Modules.Download.Business
             try
             {
                 ListController lc = new ListController();
-                ListEntryInfo valueColumn = null;
-
-                valueColumn = lc.GetListEntryInfo(MIME_TYPE_LIST, fileNameExtension.ToLower());
+                ListEntryInfo valueColumn = lc.GetListEntryInfo(MIME_TYPE_LIST, fileNameExtension.ToLower());
 
                 if (valueColumn == null)
                     return DEFAULT_MIME_TYPE;
@@ -54,9 +52,7 @@ namespace RALTERIX.DNN.Modules.Download.Business
             try
             {
                 ListController lc = new ListController();
-                ListEntryInfo valueColumn = null;
-
-                valueColumn = lc.GetListEntryInfo(VALID_IMAGE_TYPES, fileNameExtension.ToLower());
+                ListEntryInfo valueColumn = lc.GetListEntryInfo(VALID_IMAGE_TYPES, fileNameExtension.ToLower());
 
                 if (valueColumn == null) return false;
                 else return true;
@@ -91,8 +87,7 @@ namespace RALTERIX.DNN.Modules.Download.Business
                 longFileName = longFileName.Remove(longFileName.LastIndexOf(seceureExtensionString), seceureExtensionString.Length);
 
             int extensionDotIndex = longFileName.LastIndexOf(".");
-            int recentDotPosition = extensionDotIndex;
-            recentDotPosition = recentDotPosition - 1;                     // move back by one index 
+            int recentDotPosition = extensionDotIndex - 1;                 // move back by one index 
             int nextDotFoundInd = 0;
 
             for (; recentDotPosition > 0 & nextDotFoundInd == 0; recentDotPosition--)
@@ -198,8 +193,7 @@ namespace RALTERIX.DNN.Modules.Download.Business
 
         public static int InStr(int start, string string1, string string2)
         {
-            int pos = 0;
-            pos = string1.IndexOf(string2, start - 1);
+            int pos = string1.IndexOf(string2, start - 1);
             return pos + 1;
 
         }
@@ -334,10 +328,8 @@ namespace RALTERIX.DNN.Modules.Download.Business
                     ddl.Items.Add(item);
             }
 
-            DirectoryInfo objDir = ChildDirectory;
             string StrParent = ChildDirectory.FullName.Substring(portalSettings.HomeDirectoryMapPath.Length);
-            objDir = ChildDirectory;
-            DirectoryInfo[] objSubDirs = objDir.GetDirectories();
+            DirectoryInfo[] objSubDirs = ChildDirectory.GetDirectories();
 
             foreach (DirectoryInfo objSubDir in objSubDirs)
             {
