@@ -497,7 +497,7 @@ namespace RALTERIX.DNN.Modules.Download
 						{
 							panRatings.Visible = false;
 							isRatingsVisible = false;
-							dgItems.DataSource = objController.GetByModules(ModuleId,searchFilterText,sortOrder,1,"",isAdmin);
+							dgItems.DataSource = objController.GetByModules(ModuleId,searchFilterText,sortOrder,IS_APPROVED,"",isAdmin);
 							dgItems.DataBind();
 						}
 					}
@@ -516,7 +516,7 @@ namespace RALTERIX.DNN.Modules.Download
 					{
 						panComments.Visible = false;
 						isCommentsVisible = false;
-						dgItems.DataSource = objController.GetByModules(ModuleId,searchFilterText,sortOrder,1,"",isAdmin);
+						dgItems.DataSource = objController.GetByModules(ModuleId,searchFilterText,sortOrder,IS_APPROVED,"",isAdmin);
 						dgItems.DataBind();
 					}
 					break;
@@ -569,7 +569,7 @@ namespace RALTERIX.DNN.Modules.Download
 							}
 						}
 					}
-					dgItems.DataSource = objController.GetByModules(ModuleId,searchFilterText,sortOrder,1,"",isAdmin);
+					dgItems.DataSource = objController.GetByModules(ModuleId,searchFilterText,sortOrder,IS_APPROVED,"",isAdmin);
 					dgItems.DataBind();
 					isCommentsVisible = false;
 					break;
@@ -611,7 +611,7 @@ namespace RALTERIX.DNN.Modules.Download
 						}
 					}
 					isRatingsVisible = false;
-					dgItems.DataSource = objController.GetByModules(ModuleId,searchFilterText,sortOrder,1,"",isAdmin);
+					dgItems.DataSource = objController.GetByModules(ModuleId,searchFilterText,sortOrder,IS_APPROVED,"",isAdmin);
 					dgItems.DataBind();
 					break;
 			}
@@ -789,10 +789,10 @@ namespace RALTERIX.DNN.Modules.Download
 				{
 					isSingleView = true;
 					int itemID = int.Parse(Request.Params["ItemID"]);
-					dgItems.DataSource = objDLController.GetSingleItem(itemID,1);
+					dgItems.DataSource = objDLController.GetSingleItem(itemID,IS_APPROVED);
 				}
 				else
-					dgItems.DataSource = objDLController.GetByModules(ModuleId,searchFilterText,sortOrder,1,"",isAdmin);
+					dgItems.DataSource = objDLController.GetByModules(ModuleId,searchFilterText,sortOrder,IS_APPROVED,"",isAdmin);
 				dgItems.DataBind();
 				if (lblSearchError.Text.Length > 0)
 					lblSearchError.Visible = true;
@@ -814,7 +814,7 @@ namespace RALTERIX.DNN.Modules.Download
 			}
 			try
 			{
-				myMessageCols = objDLController.GetByModules(ModuleId,"","UpdateDate",0,"",isAdmin).Count;
+				myMessageCols = objDLController.GetByModules(ModuleId,"","UpdateDate",NOT_APPROVED,"",isAdmin).Count;
 			}
 			catch
 			{

@@ -28,7 +28,7 @@ namespace RALTERIX.DNN.Modules.Download
 			try 	
 			{				
 				DownloadController objContent = new DownloadController();
-				ArrayList objItems = objContent.GetByModules(moduleId, "", "", 1, "", false);
+				ArrayList objItems = objContent.GetByModules(moduleId, "", "", IS_APPROVED, "", false);
 				CommentController objComments = new CommentController();
 
 				rss.Version = RssVersion.RSS20;

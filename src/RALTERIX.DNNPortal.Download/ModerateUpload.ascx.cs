@@ -288,7 +288,7 @@ namespace RALTERIX.DNN.Modules.Download
 			
 			try 			
 			{
-				System.Collections.ArrayList items = objGetDownload.GetByModules(ModuleId, "", sortOrder, 0, "",true);
+				System.Collections.ArrayList items = objGetDownload.GetByModules(ModuleId, "", sortOrder, NOT_APPROVED, "",true);
 				// An approval or rejection may have emptied the last page: the new last page shows.
 				dgItem.CurrentPageIndex = Math.Min(dgItem.CurrentPageIndex, Math.Max(0, items.Count - 1) / dgItem.PageSize);
 				dgItem.DataSource = items;

@@ -78,7 +78,7 @@ namespace RALTERIX.DNN.Modules.Download.Business
                             {
 
                                 fromDnnDownload = portalPath + "DNNDownload/";
-                                destFolder = portalPath + "DNNPortal-Download/";
+                                destFolder = portalPath + DownloadSetting.DOWNLOAD_FOLDER;
                                 try
                                 {
                                     // Records and comments move only when the files moved, so a

@@ -512,9 +512,9 @@ namespace RALTERIX.DNN.Modules.Download.Business
                 // Moderators and unmoderated uploaders publish at once; everyone else waits for
                 // approval.
                 if (Utils.hasRolePermission(ModuleSettings.ModeratorRoles) | Utils.hasRolePermission(ModuleSettings.UnmoderatedUploadRoles))
-                    UploadInfo.Approved = 1;
+                    UploadInfo.Approved = DownloadModuleBase.IS_APPROVED;
                 else
-                    UploadInfo.Approved = 0;
+                    UploadInfo.Approved = DownloadModuleBase.NOT_APPROVED;
 
                 UploadInfo.Clicks = 0;
                 UploadInfo.Downloads = 0;
@@ -528,7 +528,7 @@ namespace RALTERIX.DNN.Modules.Download.Business
             {
                 // update item  
                 if (!Utils.hasRolePermission(ModuleSettings.ModeratorRoles) && !Utils.hasRolePermission(ModuleSettings.UnmoderatedUploadRoles))
-                    UploadInfo.Approved = 0;
+                    UploadInfo.Approved = DownloadModuleBase.NOT_APPROVED;
 
                 dc.Update(UploadInfo);
             }
