@@ -291,29 +291,29 @@ namespace RALTERIX.DNN.Modules.Download
 										// add the visible hyperlink
 										if (Utils.hasRolePermission(moduleSettings.ModeratorRoles) | PortalSecurity.IsInRole(PortalSettings.AdministratorRoleName))
 										{
-											System.Web.UI.WebControls.Image visable = new System.Web.UI.WebControls.Image();
-											visable.ID = "hypVisible";
+											System.Web.UI.WebControls.Image visibility = new System.Web.UI.WebControls.Image();
+											visibility.ID = "hypVisible";
 
 											// if this item does not have the PublishDate/ExpireDate set, do not display visibility icon, otherwise, display it
 											if (objDownload.PublishDate > DateTime.MinValue || objDownload.ExpireDate > DateTime.MinValue)
 											{
 												if (objDownload.PublishDate <= DateTime.Now && objDownload.ExpireDate >= DateTime.Now)
-													visable.ImageUrl = Skinning.GetSkinValue(mainXmlDocument,Skinning.MainSkinNodes.VISIBLE.ToString(),"ONImageURL",ModulePath + "images/VISIBLE_ON.gif");
+													visibility.ImageUrl = Skinning.GetSkinValue(mainXmlDocument,Skinning.MainSkinNodes.VISIBLE.ToString(),"ONImageURL",ModulePath + "images/VISIBLE_ON.gif");
 												else
-													visable.ImageUrl = Skinning.GetSkinValue(mainXmlDocument,Skinning.MainSkinNodes.VISIBLE.ToString(),"OFFImageURL",ModulePath + "images/VISIBLE_OFF.gif");
-												visable.ToolTip = Utils.dateRange(objDownload);
+													visibility.ImageUrl = Skinning.GetSkinValue(mainXmlDocument,Skinning.MainSkinNodes.VISIBLE.ToString(),"OFFImageURL",ModulePath + "images/VISIBLE_OFF.gif");
+												visibility.ToolTip = Utils.dateRange(objDownload);
 											}
 											else
-												visable.ImageUrl = Skinning.GetSkinValue(mainXmlDocument,Skinning.MainSkinNodes.VISIBLE.ToString(),"NOImageURL", ModulePath + "images/nothing.gif");
-											plhTemplate.Controls.Add(visable);
+												visibility.ImageUrl = Skinning.GetSkinValue(mainXmlDocument,Skinning.MainSkinNodes.VISIBLE.ToString(),"NOImageURL", ModulePath + "images/nothing.gif");
+											plhTemplate.Controls.Add(visibility);
 										}
 										break;
 									case Skinning.MainSkinNodes.TITLE:										
 										// add the title
-										Label liLabel = new Label();
-										liLabel.Text = objDownload.Name;
-										liLabel.CssClass = Skinning.GetSkinValue(mainXmlDocument,Skinning.MainSkinNodes.TITLE.ToString(),"CssClass","Head");										
-										plhTemplate.Controls.Add(liLabel);
+										Label titleLabel = new Label();
+										titleLabel.Text = objDownload.Name;
+										titleLabel.CssClass = Skinning.GetSkinValue(mainXmlDocument,Skinning.MainSkinNodes.TITLE.ToString(),"CssClass","Head");										
+										plhTemplate.Controls.Add(titleLabel);
 										break;
 									case Skinning.MainSkinNodes.AUTHOR:										
 										// add the author label
@@ -779,7 +779,7 @@ namespace RALTERIX.DNN.Modules.Download
 		private void dataBinding()
 		{
 			DownloadController objDLController = new DownloadController();
-			Int32 myMessageCols;
+			Int32 unapprovedCount;
 			if (sortOrder == "")
 				sortOrder = moduleSettings.SortOrder;
 			try
@@ -814,13 +814,13 @@ namespace RALTERIX.DNN.Modules.Download
 			}
 			try
 			{
-				myMessageCols = objDLController.GetByModules(ModuleId,"","UpdateDate",NOT_APPROVED,"",isAdmin).Count;
+				unapprovedCount = objDLController.GetByModules(ModuleId,"","UpdateDate",NOT_APPROVED,"",isAdmin).Count;
 			}
 			catch
 			{
-				myMessageCols = 0;
+				unapprovedCount = 0;
 			}
-			btnModerateUploads.Text = Localization.GetString("msgModerateUpload", LocalResourceFile) + " (" + myMessageCols.ToString() + ")";
+			btnModerateUploads.Text = Localization.GetString("msgModerateUpload", LocalResourceFile) + " (" + unapprovedCount.ToString() + ")";
 					
 		}				
 		
@@ -876,15 +876,15 @@ namespace RALTERIX.DNN.Modules.Download
 								break;
 								// add the post rating button
 							case Skinning.RatingSkinNodes.POSTBUTTON:
-								Button hypComment = new Button();
-								hypComment.ID = "hypPostRating";
-								hypComment.Text = Skinning.GetSkinValue(ratingXmlDocument,Skinning.RatingSkinNodes.POSTBUTTON.ToString(),"Text",Localization.GetString("msgSkinTextPostRating", LocalResourceFile));
-								hypComment.CssClass = Skinning.GetSkinValue(ratingXmlDocument,Skinning.RatingSkinNodes.POSTBUTTON.ToString(),"CssClass","normal");								
-								hypComment.CommandName = MainGridCommands.PostRating.ToString();
-								hypComment.CommandArgument = pDownload.ItemId.ToString();
-								hypComment.EnableViewState = true;
-								hypComment.ToolTip = Skinning.GetSkinValue(ratingXmlDocument,Skinning.RatingSkinNodes.POSTBUTTON.ToString(),"ToolTip",Localization.GetString("msgSkinToolTipPostRating", LocalResourceFile));
-								panRatings.Controls.Add(hypComment);
+								Button hypPostRating = new Button();
+								hypPostRating.ID = "hypPostRating";
+								hypPostRating.Text = Skinning.GetSkinValue(ratingXmlDocument,Skinning.RatingSkinNodes.POSTBUTTON.ToString(),"Text",Localization.GetString("msgSkinTextPostRating", LocalResourceFile));
+								hypPostRating.CssClass = Skinning.GetSkinValue(ratingXmlDocument,Skinning.RatingSkinNodes.POSTBUTTON.ToString(),"CssClass","normal");								
+								hypPostRating.CommandName = MainGridCommands.PostRating.ToString();
+								hypPostRating.CommandArgument = pDownload.ItemId.ToString();
+								hypPostRating.EnableViewState = true;
+								hypPostRating.ToolTip = Skinning.GetSkinValue(ratingXmlDocument,Skinning.RatingSkinNodes.POSTBUTTON.ToString(),"ToolTip",Localization.GetString("msgSkinToolTipPostRating", LocalResourceFile));
+								panRatings.Controls.Add(hypPostRating);
 								break;
 						}
 					}
@@ -1027,18 +1027,18 @@ namespace RALTERIX.DNN.Modules.Download
 			public void BindCommentColumnTemplate(Object sender, System.EventArgs e) 
 			{				
 				// Get the Label control to bind the value to its Text property.
-				Label temp = (Label) sender;
-				String skin = Localization.GetString("msgComment.Text", temp.TemplateSourceDirectory + "/App_LocalResources/Download");
+				Label lblComment = (Label) sender;
+				String skin = Localization.GetString("msgComment.Text", lblComment.TemplateSourceDirectory + "/App_LocalResources/Download");
 				// Get the DataGridItem object that contains the Label control.
-				DataGridItem container = (DataGridItem) temp.NamingContainer;
-				temp.Text = String.Format(skin,Convert.ToString(DataBinder.Eval(container.DataItem,"CreatedDate")),Convert.ToString(DataBinder.Eval(container.DataItem,"CreatedByUser")),Convert.ToString(DataBinder.Eval(container.DataItem,"Comment")));
+				DataGridItem container = (DataGridItem) lblComment.NamingContainer;
+				lblComment.Text = String.Format(skin,Convert.ToString(DataBinder.Eval(container.DataItem,"CreatedDate")),Convert.ToString(DataBinder.Eval(container.DataItem,"CreatedByUser")),Convert.ToString(DataBinder.Eval(container.DataItem,"Comment")));
 			}	 
 
 			public void InstantiateIn(System.Web.UI.Control container) 
 			{						
-				Label FN = new Label();
-				FN.DataBinding += new System.EventHandler(this.BindCommentColumnTemplate);
-				container.Controls.Add(FN);
+				Label lblComment = new Label();
+				lblComment.DataBinding += new System.EventHandler(this.BindCommentColumnTemplate);
+				container.Controls.Add(lblComment);
 			}
 			#endregion
 		}

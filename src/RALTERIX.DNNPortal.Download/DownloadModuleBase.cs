@@ -27,8 +27,8 @@ namespace RALTERIX.DNN.Modules.Download
 
         private void IncrementDownloads(int ItemID)
         {
-            RALTERIX.DNN.Modules.Download.Business.DownloadController download = new RALTERIX.DNN.Modules.Download.Business.DownloadController();
-            download.UpdateDownloadClicks(ItemID);
+            RALTERIX.DNN.Modules.Download.Business.DownloadController downloadController = new RALTERIX.DNN.Modules.Download.Business.DownloadController();
+            downloadController.UpdateDownloadClicks(ItemID);
         }
 
         private void AddLog(int ItemID)

@@ -27,71 +27,71 @@ namespace RALTERIX.DNN.Modules.Download
 			
 			try 	
 			{				
-				DownloadController objContent = new DownloadController();
-				ArrayList objItems = objContent.GetByModules(moduleId, "", "", IS_APPROVED, "", false);
+				DownloadController objController = new DownloadController();
+				ArrayList objItems = objController.GetByModules(moduleId, "", "", IS_APPROVED, "", false);
 				CommentController objComments = new CommentController();
 
 				rss.Version = RssVersion.RSS20;
 				rss.Encoding = Encoding.UTF8;				
 				
 				// Create a channel
-				RssChannel channel1 = new RssChannel();
+				RssChannel channel = new RssChannel();
 				
-				channel1.Generator = "DNNPortal-Download RSS Generator Version " + System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
-				channel1.Docs = "http://backend.userland.com/rss";
-				channel1.ManagingEditor = PortalSettings.Email;
+				channel.Generator = "DNNPortal-Download RSS Generator Version " + System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
+				channel.Docs = "http://backend.userland.com/rss";
+				channel.ManagingEditor = PortalSettings.Email;
 				
 				ModuleController objModules = new ModuleController();
-				channel1.Title = objModules.GetModule(moduleId, TabId).ModuleTitle;
+				channel.Title = objModules.GetModule(moduleId, TabId).ModuleTitle;
 				if (moduleSettings.Description == "")
-					channel1.Description = objModules.GetModule(moduleId, TabId).ModuleTitle;
+					channel.Description = objModules.GetModule(moduleId, TabId).ModuleTitle;
 				else
-					channel1.Description = Server.HtmlDecode(moduleSettings.Description);
+					channel.Description = Server.HtmlDecode(moduleSettings.Description);
 
-				channel1.Link = new Uri(Utils.checkUriFormat(DotNetNuke.Common.Globals.NavigateURL()));
+				channel.Link = new Uri(Utils.checkUriFormat(DotNetNuke.Common.Globals.NavigateURL()));
 
-				channel1.Language = PortalSettings.DefaultLanguage;
-				channel1.PubDate = System.DateTime.Now;
-				channel1.LastBuildDate = System.DateTime.Now;
-				channel1.WebMaster = PortalSettings.Email;
+				channel.Language = PortalSettings.DefaultLanguage;
+				channel.PubDate = System.DateTime.Now;
+				channel.LastBuildDate = System.DateTime.Now;
+				channel.WebMaster = PortalSettings.Email;
 				
 				RssSlashComments comments = new RssSlashComments();
 				
 				foreach (DownloadInfo objItem in objItems) 
 				{
 					// Create a new RssItem
-					RssItem item1 = new RssItem();
+					RssItem item = new RssItem();
 
-					item1.Author = objItem.Author;
-					item1.Description = objItem.Description;
-					item1.Link = new Uri(Utils.checkUriFormat(DotNetNuke.Common.Globals.NavigateURL(TabId, "", "ItemID=" + objItem.ItemId.ToString())));
+					item.Author = objItem.Author;
+					item.Description = objItem.Description;
+					item.Link = new Uri(Utils.checkUriFormat(DotNetNuke.Common.Globals.NavigateURL(TabId, "", "ItemID=" + objItem.ItemId.ToString())));
 					try 
 					{
-						item1.Guid = new RssGuid();
-						item1.Guid.Name = DotNetNuke.Common.Globals.NavigateURL(TabId, "", "ItemID=" + objItem.ItemId.ToString());
-						item1.Guid.PermaLink = DBBool.True;
+						item.Guid = new RssGuid();
+						item.Guid.Name = DotNetNuke.Common.Globals.NavigateURL(TabId, "", "ItemID=" + objItem.ItemId.ToString());
+						item.Guid.PermaLink = DBBool.True;
 					} 
 					catch (Exception exc) 
 					{
 						Exceptions.ProcessModuleLoadException(this, exc);
 					}
 
-					item1.PubDate = objItem.UpdatedDate;
-					item1.Title = objItem.Name;
+					item.PubDate = objItem.UpdatedDate;
+					item.Title = objItem.Name;
 					
 					ArrayList objCommentItems = objComments.GetComments(objItem.ItemId);
 					RssSlashComment comment = new RssSlashComment(objCommentItems.Count);
-					comment.BindTo(item1.GetHashCode());
+					comment.BindTo(item.GetHashCode());
 					comments.Add(comment);
 
-					channel1.Items.Add(item1);
+					channel.Items.Add(item);
 				}
 
 				RssSlashModule slash = new RssSlashModule(comments);
-				slash.BindTo(channel1.GetHashCode());
+				slash.BindTo(channel.GetHashCode());
 				rss.Modules.Add(slash);
 				
-				rss.Channels.Add(channel1);
+				rss.Channels.Add(channel);
 			}
 			catch (Exception exc) 
 			{

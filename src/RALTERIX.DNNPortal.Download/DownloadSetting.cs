@@ -603,47 +603,46 @@ namespace RALTERIX.DNN.Modules.Download
 
 
 		/// <summary>
-		/// The parameter names say "default", but they hold the value being stored. The
-		/// ModuleController is created on first use and reused for later calls.
+		/// The ModuleController is created on first use and reused for later calls.
 		/// </summary>
-		protected void setSetting(string keyName, string defaultStr)
+		protected void setSetting(string keyName, string value)
 		{			
-			if(null != keyName && null != defaultStr)
+			if(null != keyName && null != value)
 			{
 				if(null == mModuleCtrl)
 					mModuleCtrl = new DotNetNuke.Entities.Modules.ModuleController();
-				mModuleCtrl.UpdateModuleSetting(this.moduleId, keyName, defaultStr);
+				mModuleCtrl.UpdateModuleSetting(this.moduleId, keyName, value);
 				
 				// Only keys that are missing are added to the in-memory table, so a key already
 				// present keeps its old value there after the update.
 				if(!this.Settings.Contains(keyName))
-					this.Settings[keyName]=defaultStr;
+					this.Settings[keyName]=value;
 			}
 		}
 
-		protected void setSetting(string keyName, int defaultInt)
+		protected void setSetting(string keyName, int value)
 		{			
 			if(null != keyName)
 			{
 				if(null == mModuleCtrl)
 					mModuleCtrl = new DotNetNuke.Entities.Modules.ModuleController();
-				mModuleCtrl.UpdateModuleSetting(this.moduleId, keyName, defaultInt.ToString());
+				mModuleCtrl.UpdateModuleSetting(this.moduleId, keyName, value.ToString());
 				
 				if(!this.Settings.Contains(keyName))
-					this.Settings[keyName]=defaultInt.ToString();
+					this.Settings[keyName]=value.ToString();
 			}
 		}
 
-		protected void setSetting(string keyName, bool defaultBool)
+		protected void setSetting(string keyName, bool value)
 		{			
 			if(null != keyName)
 			{
 				if(null == mModuleCtrl)
 					mModuleCtrl = new DotNetNuke.Entities.Modules.ModuleController();
-				mModuleCtrl.UpdateModuleSetting(this.moduleId, keyName, defaultBool.ToString());
+				mModuleCtrl.UpdateModuleSetting(this.moduleId, keyName, value.ToString());
 				
 				if(!this.Settings.Contains(keyName))
-					this.Settings[keyName]=defaultBool.ToString();
+					this.Settings[keyName]=value.ToString();
 			}
 		}
 

@@ -68,11 +68,11 @@ namespace RALTERIX.DNN.Modules.Download
 
 		private void dgItem_ItemCommand(object source, DataGridCommandEventArgs e)
 		{									
-			Table tblCurrency = (Table)e.Item.Cells[0].FindControl("ItemDetailsTable");
-			Table tblMsg = (Table)tblCurrency.Rows[0].Cells[0].FindControl("tblReject");			
+			Table tblItemDetails = (Table)e.Item.Cells[0].FindControl("ItemDetailsTable");
+			Table tblMsg = (Table)tblItemDetails.Rows[0].Cells[0].FindControl("tblReject");			
 			
-			DownloadController objGetDownload = new DownloadController();
-			DownloadInfo objDownload = objGetDownload.GetItem(Convert.ToInt32(e.CommandArgument));
+			DownloadController objController = new DownloadController();
+			DownloadInfo objDownload = objController.GetItem(Convert.ToInt32(e.CommandArgument));
 
 			switch ((MainGridCommands) Enum.Parse(typeof(MainGridCommands), e.CommandName, true)) 
 			{
@@ -80,7 +80,7 @@ namespace RALTERIX.DNN.Modules.Download
 					DownloadTheFile(Convert.ToInt32(e.CommandArgument));
 					break;
 				case MainGridCommands.Approve:
-					objGetDownload.ApproveDownload(Convert.ToInt32(e.CommandArgument));
+					objController.ApproveDownload(Convert.ToInt32(e.CommandArgument));
 					
 					string mailMsg = "";
 					string mailSubject = "";					
@@ -160,7 +160,7 @@ namespace RALTERIX.DNN.Modules.Download
 						Exceptions.ProcessModuleLoadException(this, exc);
 					}
 
-					objGetDownload.Delete(Convert.ToInt32(e.CommandArgument));																			
+					objController.Delete(Convert.ToInt32(e.CommandArgument));																			
 					dataBinding();
 					break;
 			}
@@ -279,7 +279,7 @@ namespace RALTERIX.DNN.Modules.Download
 		#region User defined functions
 		
 		private void dataBinding() {
-			DownloadController objGetDownload = new DownloadController();			
+			DownloadController objController = new DownloadController();			
 
 			if(sortOrder == "") 
 			{
@@ -288,7 +288,7 @@ namespace RALTERIX.DNN.Modules.Download
 			
 			try 			
 			{
-				System.Collections.ArrayList items = objGetDownload.GetByModules(ModuleId, "", sortOrder, NOT_APPROVED, "",true);
+				System.Collections.ArrayList items = objController.GetByModules(ModuleId, "", sortOrder, NOT_APPROVED, "",true);
 				// An approval or rejection may have emptied the last page: the new last page shows.
 				dgItem.CurrentPageIndex = Math.Min(dgItem.CurrentPageIndex, Math.Max(0, items.Count - 1) / dgItem.PageSize);
 				dgItem.DataSource = items;

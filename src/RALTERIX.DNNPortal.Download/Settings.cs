@@ -92,10 +92,10 @@ namespace RALTERIX.DNN.Modules.Download
 			// a subfolder there adds a choice without any code change.
 			this.cboRatingsImages.Items.Clear();
 			ListItem li;
-			string imagePath = this.Request.MapPath(this.ModulePath  + "images/ratings");
-			if ( Directory.Exists(imagePath))
+			string folderPath = this.Request.MapPath(this.ModulePath  + "images/ratings");
+			if ( Directory.Exists(folderPath))
 			{
-				string[] arr = Directory.GetDirectories(imagePath);
+				string[] arr = Directory.GetDirectories(folderPath);
 				foreach (string fp in arr)
 				{
 					// The text after the last path separator is the folder's own name. For example,
@@ -115,12 +115,12 @@ namespace RALTERIX.DNN.Modules.Download
 
 			
 			// This is the same folder-to-item scheme as the ratings images, applied to the
-			// Templates folder. The imagePath variable is reused to hold this path.
+			// Templates folder.
 			this.cboTemplate.Items.Clear();
-			imagePath = this.Request.MapPath(this.ModulePath  + "Templates");
-			if ( Directory.Exists(imagePath))
+			folderPath = this.Request.MapPath(this.ModulePath  + "Templates");
+			if ( Directory.Exists(folderPath))
 			{
-				string[] arr = Directory.GetDirectories(imagePath);
+				string[] arr = Directory.GetDirectories(folderPath);
 				foreach (string fp in arr)
 				{
 					string dirName = fp.Substring(fp.LastIndexOf(Path.DirectorySeparatorChar)+1);

@@ -86,40 +86,40 @@ namespace RALTERIX.DNN.Modules.Download
 
         public static string[] getLocalizedTemplate(DownloadModuleBase sender, SkinningTemplates template)
         {
-            string[] tempStringArray = { "", "" };
+            string[] templatePaths = { "", "" };
             string localString = "/" + ((DotNetNuke.Framework.PageBase)sender.Page).PageCulture.Name;
 
             switch (template)
             {
                 case SkinningTemplates.MainTemplate:
                     if (System.IO.File.Exists(sender.MapPath(sender.ModulePath + TEMPLATE_FOLDER + sender.moduleSettings.Template + localString + TEMPLATE_HTML)))
-                        tempStringArray[0] = sender.MapPath(sender.ModulePath + TEMPLATE_FOLDER + sender.moduleSettings.Template + localString + TEMPLATE_HTML);
+                        templatePaths[0] = sender.MapPath(sender.ModulePath + TEMPLATE_FOLDER + sender.moduleSettings.Template + localString + TEMPLATE_HTML);
                     else
-                        tempStringArray[0] = sender.MapPath(sender.ModulePath + TEMPLATE_FOLDER + sender.moduleSettings.Template + TEMPLATE_HTML);
+                        templatePaths[0] = sender.MapPath(sender.ModulePath + TEMPLATE_FOLDER + sender.moduleSettings.Template + TEMPLATE_HTML);
 
-                    tempStringArray[1] = sender.MapPath(sender.ModulePath + TEMPLATE_FOLDER + sender.moduleSettings.Template + TEMPLATE_XML);
+                    templatePaths[1] = sender.MapPath(sender.ModulePath + TEMPLATE_FOLDER + sender.moduleSettings.Template + TEMPLATE_XML);
                     break;
                 case SkinningTemplates.CommentTemplate:
                     if (System.IO.File.Exists(sender.MapPath(sender.ModulePath + TEMPLATE_FOLDER + sender.moduleSettings.Template + localString + TEMPLATE_COMMENTS_HTML)))
-                        tempStringArray[0] = sender.MapPath(sender.ModulePath + TEMPLATE_FOLDER + sender.moduleSettings.Template + localString + TEMPLATE_COMMENTS_HTML);
+                        templatePaths[0] = sender.MapPath(sender.ModulePath + TEMPLATE_FOLDER + sender.moduleSettings.Template + localString + TEMPLATE_COMMENTS_HTML);
                     else
-                        tempStringArray[0] = sender.MapPath(sender.ModulePath + TEMPLATE_FOLDER + sender.moduleSettings.Template + TEMPLATE_COMMENTS_HTML);
+                        templatePaths[0] = sender.MapPath(sender.ModulePath + TEMPLATE_FOLDER + sender.moduleSettings.Template + TEMPLATE_COMMENTS_HTML);
 
-                    tempStringArray[1] = sender.MapPath(sender.ModulePath + TEMPLATE_FOLDER + sender.moduleSettings.Template + TEMPLATE_COMMENTS_XML);
+                    templatePaths[1] = sender.MapPath(sender.ModulePath + TEMPLATE_FOLDER + sender.moduleSettings.Template + TEMPLATE_COMMENTS_XML);
                     break;
                 case SkinningTemplates.RatingTemplate:
                     if (System.IO.File.Exists(sender.MapPath(sender.ModulePath + TEMPLATE_FOLDER + sender.moduleSettings.Template + localString + TEMPLATE_RATINGS_HTML)))
-                        tempStringArray[0] = sender.MapPath(sender.ModulePath + TEMPLATE_FOLDER + sender.moduleSettings.Template + localString + TEMPLATE_RATINGS_HTML);
+                        templatePaths[0] = sender.MapPath(sender.ModulePath + TEMPLATE_FOLDER + sender.moduleSettings.Template + localString + TEMPLATE_RATINGS_HTML);
                     else
-                        tempStringArray[0] = sender.MapPath(sender.ModulePath + TEMPLATE_FOLDER + sender.moduleSettings.Template + TEMPLATE_RATINGS_HTML);
+                        templatePaths[0] = sender.MapPath(sender.ModulePath + TEMPLATE_FOLDER + sender.moduleSettings.Template + TEMPLATE_RATINGS_HTML);
 
-                    tempStringArray[1] = sender.MapPath(sender.ModulePath + TEMPLATE_FOLDER + sender.moduleSettings.Template + TEMPLATE_RATINGS_XML);
+                    templatePaths[1] = sender.MapPath(sender.ModulePath + TEMPLATE_FOLDER + sender.moduleSettings.Template + TEMPLATE_RATINGS_XML);
                     break;
 
             }
 
 
-            return tempStringArray;
+            return templatePaths;
         }
         #endregion
 

@@ -36,29 +36,29 @@ namespace RALTERIX.DNN.Modules.Download.Business
             {
                 // Uses the current request's portal settings, so it must run inside an HTTP
                 // request.
-                PortalSettings _portalSettings = (PortalSettings)HttpContext.Current.Items["PortalSettings"];
-                var dMC = new DesktopModuleController();
-                var dMD = new ModuleDefinitionController();
+                PortalSettings portalSettings = (PortalSettings)HttpContext.Current.Items["PortalSettings"];
+                var desktopModuleController = new DesktopModuleController();
+                var moduleDefinitionController = new ModuleDefinitionController();
                 // Throws when the new module is not installed, which ends the whole run at the
                 // outer catch.
-                int moduleDefinitionID = dMD.GetModuleDefinitionByName(dMC.GetDesktopModuleByName("DNNPortal-Download").DesktopModuleID, "DNNPortal-Download").ModuleDefID;
+                int moduleDefinitionID = moduleDefinitionController.GetModuleDefinitionByName(desktopModuleController.GetDesktopModuleByName("DNNPortal-Download").DesktopModuleID, "DNNPortal-Download").ModuleDefID;
 
-                UpgradeController uc = new UpgradeController();
-                DownloadController Downloadtlc = new DownloadController();
-                CommentController Commenttlc = new CommentController();
+                UpgradeController upgradeController = new UpgradeController();
+                DownloadController downloadController = new DownloadController();
+                CommentController commentController = new CommentController();
 
                 string portalPath, destFolder, fromDnnDownload, oldModuleFolder;
 
                 ModuleInfo currentModule;
-                ModuleController m = new ModuleController();
+                ModuleController moduleController = new ModuleController();
 
-                foreach (ModuleInfo mod in m.GetAllModules())
+                foreach (ModuleInfo mod in moduleController.GetAllModules())
                 {
-                    currentModule = m.GetModule(mod.ModuleID, mod.TabID);
+                    currentModule = moduleController.GetModule(mod.ModuleID, mod.TabID);
                     if (currentModule.FriendlyName == "DNNDownload")
                     {
 
-                        portalPath = _portalSettings.HomeDirectory;
+                        portalPath = portalSettings.HomeDirectory;
                         // Paths are derived from the current home directory. Example:
                         // "/Portals/0/" gives "/DesktopModules/DNNPortal-Download/" for the old
                         // folder and, for PortalID 3, "/Portals/3/".
@@ -73,8 +73,8 @@ namespace RALTERIX.DNN.Modules.Download.Business
 
                         try
                         {
-                            ArrayList arrUpDownload = uc.UpgradeGetByModules(currentModule.ModuleID);
-                            foreach (UpgradeDownloadInfo UpInfo in arrUpDownload)
+                            ArrayList oldDownloads = upgradeController.UpgradeGetByModules(currentModule.ModuleID);
+                            foreach (UpgradeDownloadInfo oldDownload in oldDownloads)
                             {
 
                                 fromDnnDownload = portalPath + "DNNDownload/";
@@ -83,29 +83,29 @@ namespace RALTERIX.DNN.Modules.Download.Business
                                 {
                                     // Records and comments move only when the files moved, so a
                                     // failed move leaves the old item in place for a later run.
-                                    if (uc.MoveFile(UpInfo.FileName, UpInfo.Image, fromDnnDownload, destFolder, UpInfo.CreatedByUser, oldModuleFolder))
+                                    if (upgradeController.MoveFile(oldDownload.FileName, oldDownload.Image, fromDnnDownload, destFolder, oldDownload.CreatedByUser, oldModuleFolder))
                                     {
-                                        int newItemId = Downloadtlc.Add(UpInfo.ToDownloadInfo());
-                                        ArrayList arrComments = uc.UpgradeGetCommentsByItem(UpInfo.ItemId);
-                                        foreach (UpgradeCommentInfo c in arrComments)
+                                        int newItemId = downloadController.Add(oldDownload.ToDownloadInfo());
+                                        ArrayList arrComments = upgradeController.UpgradeGetCommentsByItem(oldDownload.ItemId);
+                                        foreach (UpgradeCommentInfo oldComment in arrComments)
                                         {
                                             // The comment moves onto the item just added, which has a new id.
-                                            CommentInfo newComment = c.ToCommentInfo();
+                                            CommentInfo newComment = oldComment.ToCommentInfo();
                                             newComment.ItemID = newItemId;
-                                            Commenttlc.Add(newComment);
+                                            commentController.Add(newComment);
                                             // Each comment is deleted from the old table right
                                             // after it is added, so a rerun does not copy it
                                             // twice.
-                                            uc.UpgradeCommentDelete(c.CommentID);
+                                            upgradeController.UpgradeCommentDelete(oldComment.CommentID);
                                         }
 
                                         // Deleting the old item after its comments keeps the
                                         // comment lookup by ItemId valid.
-                                        uc.UpgradeDownloadDelete(UpInfo.ItemId);
-                                        uc.UpgradeUpdateModuleDefId(moduleDefinitionID, UpInfo.ModuleId);
+                                        upgradeController.UpgradeDownloadDelete(oldDownload.ItemId);
+                                        upgradeController.UpgradeUpdateModuleDefId(moduleDefinitionID, oldDownload.ModuleId);
                                     }
                                     else
-                                        strErrors = strErrors + " The files of " + UpInfo.Name + " could not be moved.";
+                                        strErrors = strErrors + " The files of " + oldDownload.Name + " could not be moved.";
                                 }
                                 catch (Exception ex)
                                 {
@@ -114,8 +114,8 @@ namespace RALTERIX.DNN.Modules.Download.Business
                                 }
 
                             }
-                            if (arrUpDownload.Count == 0)
-                                uc.UpgradeUpdateModuleDefId(moduleDefinitionID, currentModule.ModuleID);
+                            if (oldDownloads.Count == 0)
+                                upgradeController.UpgradeUpdateModuleDefId(moduleDefinitionID, currentModule.ModuleID);
                             strResult = "Custom Upgrade DNNDownload Modules successfuly, you can now remove the module DNNDownload";
                             // Clears the host cache so pages pick up the changed module
                             // definitions.

@@ -375,22 +375,22 @@ namespace RALTERIX.DNN.Modules.Download.Business
         /// </summary>
         private string CopyFile()
         {
-            string msg = "", fileName, extensions, secureFileName;
+            string msg = "", fileName, extension, secureFileName;
 
             if (LocalFile.FullName != "")
             {
                 // Only the bare name of the source is kept, so the copy always goes into
                 // UploadFolder.
                 fileName = UploadFolder + LocalFile.Name;
-                extensions = Path.GetExtension(fileName).Replace(".", "");
+                extension = Path.GetExtension(fileName).Replace(".", "");
                 FileName = "";
-                FileNameExtension = extensions;
+                FileNameExtension = extension;
 
-                if (Utils.IsValidFileExtension(portalSettings, extensions))
+                if (Utils.IsValidFileExtension(portalSettings, extension))
                 {
                     try
                     {
-                        secureFileName = fileName.Substring(0, fileName.LastIndexOf(extensions)) + guidPart + "." + extensions + Utils.getSecureFileExtention();
+                        secureFileName = fileName.Substring(0, fileName.LastIndexOf(extension)) + guidPart + "." + extension + Utils.getSecureFileExtention();
                      
                         FileName = secureFileName;
 
@@ -429,20 +429,20 @@ namespace RALTERIX.DNN.Modules.Download.Business
         /// </summary>
         private string CopyImage()
         {
-            string msg = "", fileName, extensions, secureFileName;
+            string msg = "", fileName, extension, secureFileName;
 
             if (LocalImage.FullName != "")
             {
                 fileName = UploadFolder + LocalImage.Name;
-                extensions = Path.GetExtension(fileName).Replace(".", "");
+                extension = Path.GetExtension(fileName).Replace(".", "");
                 ImageName = "";
-                ImageNameExtension = extensions;
+                ImageNameExtension = extension;
 
-                if (Utils.IsValidFileExtension(portalSettings, extensions, true))
+                if (Utils.IsValidFileExtension(portalSettings, extension, true))
                 {
                     try
                     {
-                        secureFileName = fileName.Substring(0, fileName.LastIndexOf(extensions)) + guidPart + "." + extensions + Utils.getSecureFileExtention();
+                        secureFileName = fileName.Substring(0, fileName.LastIndexOf(extension)) + guidPart + "." + extension + Utils.getSecureFileExtention();
 
                         ImageName = secureFileName;
 

@@ -85,7 +85,7 @@ namespace RALTERIX.DNN.Modules.Download.Business
 		}
 
 		// move download and image files to the target user folder
-		public bool MoveFile(string fileName, string imageFileName, string sourceFolder, string targetFolder, string userFolder, string modulFolder)
+		public bool MoveFile(string fileName, string imageFileName, string sourceFolder, string targetFolder, string userFolder, string moduleFolder)
 		{
 			bool result = false;
 
@@ -93,12 +93,12 @@ namespace RALTERIX.DNN.Modules.Download.Business
 			// Folders are mapped before any check, so each path below is built from the same four
 			// mapped roots.
 			string rootTargetFolder = fc.GetMappedDirectory(targetFolder);
-			string imageSourceFolder = fc.GetMappedDirectory(sourceFolder + userFolder);
-			string imageTargetFolder = fc.GetMappedDirectory(targetFolder + userFolder);
-			string sourceFileName = imageSourceFolder + fileName;
-			string targetFileName = imageTargetFolder + fileName + Utils.getSecureFileExtention();
-			string sourceImageFileName = imageSourceFolder + imageFileName;
-			string targetImageFileName = imageTargetFolder + imageFileName + Utils.getSecureFileExtention();
+			string userSourceFolder = fc.GetMappedDirectory(sourceFolder + userFolder);
+			string userTargetFolder = fc.GetMappedDirectory(targetFolder + userFolder);
+			string sourceFileName = userSourceFolder + fileName;
+			string targetFileName = userTargetFolder + fileName + Utils.getSecureFileExtention();
+			string sourceImageFileName = userSourceFolder + imageFileName;
+			string targetImageFileName = userTargetFolder + imageFileName + Utils.getSecureFileExtention();
 
 			// check that we have a folder for the new upload
 			if (!Directory.Exists(rootTargetFolder))
@@ -107,11 +107,11 @@ namespace RALTERIX.DNN.Modules.Download.Business
 				Directory.CreateDirectory(rootTargetFolder);
 				// The default image is copied only when the root target folder is first created;
 				// an existing root folder is assumed to hold it already.
-				File.Copy(fc.GetMappedDirectory(modulFolder + "images/") + "noimage.jpg", rootTargetFolder + "noimage.jpg");
+				File.Copy(fc.GetMappedDirectory(moduleFolder + "images/") + "noimage.jpg", rootTargetFolder + "noimage.jpg");
 			}
-			if (!Directory.Exists(imageTargetFolder))
+			if (!Directory.Exists(userTargetFolder))
 			{
-				Directory.CreateDirectory(imageTargetFolder);
+				Directory.CreateDirectory(userTargetFolder);
 			}
 
 			// copy the download file

@@ -82,9 +82,9 @@ namespace RALTERIX.DNN.Modules.Download.Business
 
         public static string getOriginFileName(string longFileName)
         {
-            string seceureExtensionString = getSecureFileExtention();
-            if (longFileName.EndsWith(seceureExtensionString))
-                longFileName = longFileName.Remove(longFileName.LastIndexOf(seceureExtensionString), seceureExtensionString.Length);
+            string secureExtension = getSecureFileExtention();
+            if (longFileName.EndsWith(secureExtension))
+                longFileName = longFileName.Remove(longFileName.LastIndexOf(secureExtension), secureExtension.Length);
 
             int extensionDotIndex = longFileName.LastIndexOf(".");
             int recentDotPosition = extensionDotIndex - 1;                 // move back by one index 
@@ -103,9 +103,9 @@ namespace RALTERIX.DNN.Modules.Download.Business
 
         public static string getImageTypeForSecureFile(string longFileName)
         {
-            string seceureExtensionString = getSecureFileExtention();
-            if (longFileName.EndsWith(seceureExtensionString))
-                longFileName = longFileName.Remove(longFileName.LastIndexOf(seceureExtensionString), seceureExtensionString.Length);
+            string secureExtension = getSecureFileExtention();
+            if (longFileName.EndsWith(secureExtension))
+                longFileName = longFileName.Remove(longFileName.LastIndexOf(secureExtension), secureExtension.Length);
 
             return longFileName.Substring(longFileName.LastIndexOf(".")).ToUpper();
 
@@ -131,16 +131,16 @@ namespace RALTERIX.DNN.Modules.Download.Business
 
             chkbox.Items.Clear();
 
-            RoleController RolesList = new RoleController();
+            RoleController roleController = new RoleController();
             ListItem item;
 
-            System.Collections.ArrayList arrList = RolesList.GetPortalRoles(PortalId);
+            System.Collections.ArrayList arrList = roleController.GetPortalRoles(PortalId);
 
-            foreach (RoleInfo _roledefination in arrList)
+            foreach (RoleInfo role in arrList)
             {
                 item = new ListItem();
-                item.Text = _roledefination.RoleName;
-                item.Value = _roledefination.RoleID.ToString();
+                item.Text = role.RoleName;
+                item.Value = role.RoleID.ToString();
                 if ((";" + roles).IndexOf(";" + item.Value + ";") > -1 | item.Value == AdministratorRoleId.ToString())
                     item.Selected = true;
                 else
@@ -167,9 +167,9 @@ namespace RALTERIX.DNN.Modules.Download.Business
         public static string getCheckedItems(CheckBoxList chkbox, int AdministratorRoleId)
         {
             string checkedItems = "";
-            foreach (ListItem _item in chkbox.Items)
+            foreach (ListItem item in chkbox.Items)
             {
-                if (_item.Selected) checkedItems += _item.Value + ";";
+                if (item.Selected) checkedItems += item.Value + ";";
             }
 
             if (checkedItems != "" && (";" + checkedItems).IndexOf(";" + AdministratorRoleId.ToString() + ";") == -1)
@@ -183,9 +183,9 @@ namespace RALTERIX.DNN.Modules.Download.Business
         public static string getCheckedItems(CheckBoxList chkbox)
         {
             string checkedItems = "";
-            foreach (ListItem _item in chkbox.Items)
+            foreach (ListItem item in chkbox.Items)
             {
-                if (_item.Selected) checkedItems += _item.Value + ";";
+                if (item.Selected) checkedItems += item.Value + ";";
             }
 
             return checkedItems;
@@ -198,31 +198,31 @@ namespace RALTERIX.DNN.Modules.Download.Business
 
         }
 
-        public static bool CheckPortalSpacedUsed(InputFile inputFiles)
+        public static bool CheckPortalSpacedUsed(InputFile inputFile)
         {
             bool check = false;
             long needSpace = 0;
             PortalController objPortal = new PortalController();
 
-            if (inputFiles.FileUploadMode != InputFile.FileUploadModes.None)
-                if (inputFiles.FileUploadMode == InputFile.FileUploadModes.External)
-                    needSpace = needSpace + inputFiles.PostedFile.ContentLength;
+            if (inputFile.FileUploadMode != InputFile.FileUploadModes.None)
+                if (inputFile.FileUploadMode == InputFile.FileUploadModes.External)
+                    needSpace = needSpace + inputFile.PostedFile.ContentLength;
                 else
-                    needSpace = needSpace + inputFiles.LocalFile.Length;
+                    needSpace = needSpace + inputFile.LocalFile.Length;
 
-            if (inputFiles.ImageUploadMode != InputFile.FileUploadModes.None)
-                if (inputFiles.ImageUploadMode == InputFile.FileUploadModes.External)
-                    needSpace = needSpace + inputFiles.PostedImage.ContentLength;
+            if (inputFile.ImageUploadMode != InputFile.FileUploadModes.None)
+                if (inputFile.ImageUploadMode == InputFile.FileUploadModes.External)
+                    needSpace = needSpace + inputFile.PostedImage.ContentLength;
                 else
-                    needSpace = needSpace + inputFiles.LocalImage.Length;
+                    needSpace = needSpace + inputFile.LocalImage.Length;
 
-            if ((objPortal.GetPortalSpaceUsed(inputFiles.PortalId) + needSpace) / 1000000 <= objPortal.GetPortal(inputFiles.PortalId).HostSpace | objPortal.GetPortal(inputFiles.PortalId).HostSpace == 0)
+            if ((objPortal.GetPortalSpaceUsed(inputFile.PortalId) + needSpace) / 1000000 <= objPortal.GetPortal(inputFile.PortalId).HostSpace | objPortal.GetPortal(inputFile.PortalId).HostSpace == 0)
                 check = true;
 
             return check;
         }
 
-        public static bool IsValidFileSize(InputFile inputFiles, int MaxUploadSize)
+        public static bool IsValidFileSize(InputFile inputFile, int MaxUploadSize)
         {
             if (MaxUploadSize == -1) return true;
             else
@@ -232,17 +232,17 @@ namespace RALTERIX.DNN.Modules.Download.Business
 
                 long uploadFileSize = 0;
 
-                if (inputFiles.FileUploadMode != InputFile.FileUploadModes.None)
-                    if (inputFiles.FileUploadMode == InputFile.FileUploadModes.External)
-                        uploadFileSize = uploadFileSize + inputFiles.PostedFile.ContentLength;
+                if (inputFile.FileUploadMode != InputFile.FileUploadModes.None)
+                    if (inputFile.FileUploadMode == InputFile.FileUploadModes.External)
+                        uploadFileSize = uploadFileSize + inputFile.PostedFile.ContentLength;
                     else
-                        uploadFileSize = uploadFileSize + inputFiles.LocalFile.Length;
+                        uploadFileSize = uploadFileSize + inputFile.LocalFile.Length;
 
-                if (inputFiles.ImageUploadMode != InputFile.FileUploadModes.None)
-                    if (inputFiles.ImageUploadMode == InputFile.FileUploadModes.External)
-                        uploadFileSize = uploadFileSize + inputFiles.PostedImage.ContentLength;
+                if (inputFile.ImageUploadMode != InputFile.FileUploadModes.None)
+                    if (inputFile.ImageUploadMode == InputFile.FileUploadModes.External)
+                        uploadFileSize = uploadFileSize + inputFile.PostedImage.ContentLength;
                     else
-                        uploadFileSize = uploadFileSize + inputFiles.LocalImage.Length;
+                        uploadFileSize = uploadFileSize + inputFile.LocalImage.Length;
 
                 if (uploadFileSize > MaxUploadSize * 1000) valid = false;
 
@@ -272,9 +272,9 @@ namespace RALTERIX.DNN.Modules.Download.Business
 
         public static bool IsImageFile(PortalSettings PortalSettings, string fileName)
         {
-            string seceureExtensionString = getSecureFileExtention();
-            if (fileName.EndsWith(seceureExtensionString))
-                fileName = fileName.Remove(fileName.LastIndexOf(seceureExtensionString), seceureExtensionString.Length);
+            string secureExtension = getSecureFileExtention();
+            if (fileName.EndsWith(secureExtension))
+                fileName = fileName.Remove(fileName.LastIndexOf(secureExtension), secureExtension.Length);
 
             string fileExtension = System.IO.Path.GetExtension(fileName).Replace(".", "");
             return IsValidFileExtension(PortalSettings, fileExtension, true);

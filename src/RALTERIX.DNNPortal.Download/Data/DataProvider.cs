@@ -62,7 +62,7 @@ namespace RALTERIX.DNN.Modules.Download.Data
 		/// <summary>
 		/// Records one download by a user against an item and returns the new log id.
 		/// </summary>
-		public abstract int AddLogs(int ItemID, int UserD);
+		public abstract int AddLogs(int ItemID, int UserID);
         public abstract IDataReader GetLogsByItem(int ItemID);
         public abstract IDataReader GetLogsByItemDateRange(int ItemID, DateTime FromDate, DateTime ToDate);
 		#endregion
