@@ -31,8 +31,6 @@ using DotNetNuke.Services.Exceptions;
 
 using DotNetNuke.Security;
 
-using System.Text;
-
 using System.IO;
 
 using RALTERIX.DNN.Modules.Download.Business;

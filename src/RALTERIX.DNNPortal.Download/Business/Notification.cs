@@ -2,7 +2,6 @@ using System.Web.UI;
 using System.IO;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Common;
-using DotNetNuke.Entities.Modules;
 using DotNetNuke.Framework;
 using System;
 using DotNetNuke.Services.Exceptions;
