@@ -41,6 +41,7 @@ PGOPTIONS="-c client_min_messages=warning" PGPASSWORD=$DB_PASSWORD psql -h 127.0
 
 cat > "$RUN/nginx.conf" <<NGINX
 pid $RUN/nginx.pid;
+$([ "$(id -u)" = 0 ] && echo "user root root;") # started by root: the workers run as root too, so they can write their temp files in a clone in a private folder
 error_log $RUN/nginx-error.log;
 events {}
 http {
